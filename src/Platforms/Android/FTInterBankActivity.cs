@@ -125,7 +125,7 @@ namespace JalreTor
         {
             int selIndex = e.Position;
             if (SelectedCategory == "") { return; }
-            EditText medDescAcct = FindViewById<EditText>(Resource.Id.edAccountNm);
+            EditText medDescAcct = FindViewById<EditText>(Resource.Id.edAccountNo);
 
             if (SelectedCategory == "0")
             {

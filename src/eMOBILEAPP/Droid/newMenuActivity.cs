@@ -238,7 +238,7 @@ namespace JalreTor
             new Thread(() =>
             {
                 string dResponse;
-                n_syvitix_cloud_mobile_bridge service = new n_syvitix_cloud_mobile_bridge();
+                n_microehub_cloud_mobile_bridge service = new n_microehub_cloud_mobile_bridge();
                 try
                 {
                     string cmdResponse = service.mobile_bridge_banking_v2("0", "SERVICE_PASSWORD", "0999", AppVersion, RequestMsg);
@@ -319,7 +319,7 @@ namespace JalreTor
             new Thread(() =>
             {
                 string dResponse;
-                n_syvitix_cloud_mobile_bridge service = new n_syvitix_cloud_mobile_bridge();
+                n_microehub_cloud_mobile_bridge service = new n_microehub_cloud_mobile_bridge();
                 try
                 {
                     string cmdResponse = service.mobile_bridge_banking_v2("0", "SERVICE_PASSWORD", "0999", AppVersion, RequestMsg);
@@ -396,7 +396,7 @@ namespace JalreTor
                 new Thread(() =>
                 {
                     string dResponse;
-                    n_syvitix_cloud_mobile_bridge service = new n_syvitix_cloud_mobile_bridge();
+                    n_microehub_cloud_mobile_bridge service = new n_microehub_cloud_mobile_bridge();
                     try
                     {
                         string cmdResponse = service.mobile_bridge_banking_v2("0", "SERVICE_PASSWORD", "0999", AppVersion, RequestMsg);
