@@ -193,7 +193,7 @@ namespace Android.Text
         /// <summary>The text of an HTML fragment; a link shows its address after its words.</summary>
         public static ISpanned FromHtml(string source)
         {
-            string text = Regex.Replace(source, "<a\\s+href=\"([^\"]*)\"[^>]*>(.*?)</a>", m => m.Groups[2].Value + " <" + m.Groups[1].Value.Trim() + ">",
+            string text = Regex.Replace(source, "<a\\s+href=\"([^\"]*)\"[^>]*>(.*?)</a>", m => m.Groups[2].Value + " (" + m.Groups[1].Value.Trim() + ")",
                 RegexOptions.IgnoreCase | RegexOptions.Singleline);
             text = Regex.Replace(Regex.Replace(text, "<(br|/p|/h\\d|/li)[^>]*>", "\n", RegexOptions.IgnoreCase), "<[^>]+>", "");
             return new Spanned(System.Net.WebUtility.HtmlDecode(Regex.Replace(text, "[ \\t\\r]*\\n\\s*", "\n")).Trim());

@@ -226,7 +226,7 @@ namespace JalreTor
 
             string DeviceID = GetDeviceId(ref SimSerial);
             string RequestMsg = DateTime.Now.ToString("yyMMddHHmmss") + "AIDEVID" + DeviceID.Length.ToString("00") + DeviceID +
-                                                  "LOGINOPTION" + loginOption.Length.ToString("00") + "OFICODE" + Oficode.Length.ToString("00") + Oficode + "SIMID" + SimSerial.Length.ToString("00") + SimSerial + "USERID" + Intent.GetStringExtra("UserID").Length.ToString("00") +
+                                                  "LOGINOPTION" + loginOption.Length.ToString("00") + loginOption + "OFICODE" + Oficode.Length.ToString("00") + Oficode + "SIMID" + SimSerial.Length.ToString("00") + SimSerial + "USERID" + Intent.GetStringExtra("UserID").Length.ToString("00") +
                                                   Intent.GetStringExtra("UserID") + "ACCTTYPE" + AcctType.Length.ToString("00") + AcctType + "SECPARM" + lpin.Length.ToString("00") + lpin;
 
             var progress = new ProgressDialog(this);
@@ -373,7 +373,7 @@ namespace JalreTor
 
             string DeviceID = GetDeviceId(ref SimSerial);
             string RequestMsg = DateTime.Now.ToString("yyMMddHHmmss") + "L5DEVID" + DeviceID.Length.ToString("00") + DeviceID +
-                                                  "LOGINOPTION" + loginOption.Length.ToString("00") + "OFICODE" + Oficode.Length.ToString("00") + Oficode + "SIMID" + SimSerial.Length.ToString("00") + SimSerial + "USERID" + Intent.GetStringExtra("UserID").Length.ToString("00") +
+                                                  "LOGINOPTION" + loginOption.Length.ToString("00") + loginOption + "OFICODE" + Oficode.Length.ToString("00") + Oficode + "SIMID" + SimSerial.Length.ToString("00") + SimSerial + "USERID" + Intent.GetStringExtra("UserID").Length.ToString("00") +
                                                   Intent.GetStringExtra("UserID") + "ACCTTYPE" + AcctType.Length.ToString("00") + AcctType + "SECPARM" + lpin.Length.ToString("00") + lpin;
 
             ISharedPreferences Pref = GetSharedPreferences("CBSecFile", FileCreationMode.Private);
