@@ -159,10 +159,10 @@ namespace JalreTor
 			string acctType;
 			if (current.Checked)
 			{
-				acctType = "Savings";
+				acctType = "Current";
 			}
 			else{
-				acctType = "Current";
+				acctType = "Savings";
 			}
 
 			if (destAccount.Text == null || destAccount.Text == "")

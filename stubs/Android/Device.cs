@@ -48,8 +48,7 @@ namespace Android.App
             Fingerprints.Clear(); layouts.Clear(); raws.Clear(); ids.Clear();
             Home = false; Camera = null; pending = 0;
             queue = new BlockingCollection<Action>();
-            mainThread = Thread.CurrentThread;
-            SynchronizationContext.SetSynchronizationContext(new MainLoop());
+            Attach();
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             XNamespace android = "http://schemas.android.com/apk/res/android";
             permissions = XDocument.Load(app.GetManifestResourceStream("AndroidManifest.xml")).Root
@@ -60,6 +59,13 @@ namespace Android.App
                     names[(int)f.GetValue(null)] = f.Name;
             foreach (FieldInfo f in resource.GetNestedType("Id").GetFields())
                 ids[f.Name] = (int)f.GetValue(null);
+        }
+
+        /// <summary>Makes the calling thread the UI thread, running the main loop.</summary>
+        public static void Attach()
+        {
+            mainThread = Thread.CurrentThread;
+            SynchronizationContext.SetSynchronizationContext(new MainLoop());
         }
 
         /// <summary>Starts the activity that the app marks as its launcher.</summary>

@@ -33,6 +33,7 @@ namespace StandInPhone
         public string Do(string command)
         {
             string note = null;
+            Device.Attach();
             Device.Run(() => note = Act(command.Trim()));
             Device.Settle();
             return (note == null ? "" : "(" + note + ")\n") + Screen();

@@ -212,7 +212,7 @@ namespace JalreTor
 
         private async Task<string> DownloadPdfFileAsync(byte[] pdfBytes, string tmpFileName)
         {
-            String baseAdd = "https://receipts.example/Receipts/";
+            String baseAdd = System.Environment.GetEnvironmentVariable("JALRETOR_RECEIPTS_URL") ?? "https://receipts.example/Receipts/";
             Uri url = new Uri(baseAdd + tmpFileName);
 
             String path = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);

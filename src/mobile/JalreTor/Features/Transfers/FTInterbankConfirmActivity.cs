@@ -270,7 +270,7 @@ namespace JalreTor
 
         private async Task<string> DownloadPdfFileAsync(byte[] pdfBytes, string tmpFileName)
         {
-            Uri uri = new Uri("https://receipts.example/Receipts/" + tmpFileName);
+            Uri uri = new Uri((System.Environment.GetEnvironmentVariable("JALRETOR_RECEIPTS_URL") ?? "https://receipts.example/Receipts/") + tmpFileName);
             string directory = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
             string filepath = System.IO.Path.Combine(directory, tmpFileName);
 
