@@ -127,6 +127,14 @@ namespace StandInPhone
             return screen.ToString();
         }
 
+        /// <summary>What a camera held to the image reads from it, where it is a QR code.</summary>
+        public static string Read(Android.Graphics.Bitmap bitmap)
+        {
+            var pixels = new ZXing.RGBLuminanceSource(bitmap.Pixels, bitmap.Width, bitmap.Height, ZXing.RGBLuminanceSource.BitmapFormat.BGRA32);
+            ZXing.Result code = new ZXing.BarcodeReaderGeneric().Decode(pixels);
+            return code == null ? "" : " QR code: " + code.Text;
+        }
+
         static void Show(StringBuilder screen, View view, string indent)
         {
             if (view == null) return;
@@ -143,7 +151,7 @@ namespace StandInPhone
                 TextView label => label.Text,
                 AdapterView list => string.Concat(Enumerable.Range(0, list.Adapter?.Count ?? 0)
                     .Select(i => "\n" + indent + (list is Spinner && i == list.SelectedItemPosition ? "  * " : "    ") + i + ". " + list.Adapter.GetItem(i))),
-                ImageView image => image.Bitmap == null ? "(no image)" : "(image " + image.Bitmap.Width + "x" + image.Bitmap.Height + ")",
+                ImageView image => image.Bitmap == null ? "(no image)" : "(image " + image.Bitmap.Width + "x" + image.Bitmap.Height + ")" + Read(image.Bitmap),
                 Android.Webkit.WebView web => web.Url + "\n" + web.Page,
                 _ => null
             };

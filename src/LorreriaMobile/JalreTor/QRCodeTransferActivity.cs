@@ -160,7 +160,8 @@ namespace JalreTor
                 {
                     if (merchantDetailsResponse.QrType == "0")
                     {
-
+                        RunOnUiThread(() =>
+                        {
                         var alert = new AlertDialog.Builder(this).Create();
                         alert.SetMessage("Enter Amount to Pay");
                         alert.SetCancelable(false);
@@ -168,9 +169,11 @@ namespace JalreTor
                         myInput.InputType = Android.Text.InputTypes.ClassNumber | Android.Text.InputTypes.NumberFlagDecimal;
                         alert.SetView(myInput);
                         alert.SetButton("OK",
-                            (o, args) => { dAmount = System.Convert.ToDecimal(myInput.Text); });
+                            (o, args) => { dAmount = System.Convert.ToDecimal(myInput.Text); StartConfirmation(); });
                         alert.SetButton2("Cancel", (o, args) => { return; });
                         alert.Show();
+                        });
+                        return;
                     }
                     else
                     {
@@ -183,6 +186,9 @@ namespace JalreTor
                     dAmount = System.Convert.ToDecimal(emvcoData.Amount);
                 }
 
+                StartConfirmation();
+                void StartConfirmation()
+                {
                 var Nextactivity = new Intent(this, typeof(NQRCodePaymentConfirmActivity));
                 Nextactivity.PutExtra("UserID", Intent.GetStringExtra("UserID"));
                 Nextactivity.PutExtra("MerchantName", merchantDetailsResponse.MerchantName);
@@ -194,6 +200,7 @@ namespace JalreTor
                 Nextactivity.PutExtra("NQREmvCode", documentID);
                 Nextactivity.PutExtra("GlobalVariables", GlobalVariables);
                 StartActivity(Nextactivity);
+                }
                 return;
 
             })).Start();

@@ -345,6 +345,7 @@ namespace JalreTor
                 ISharedPreferencesEditor editorM = preferences.Edit();
                 editorM.PutString("NQREMVCode", responseCode);
                 editorM.Commit();
+                RunOnUiThread(() => Recreate());
 
                 return;
             })).Start();

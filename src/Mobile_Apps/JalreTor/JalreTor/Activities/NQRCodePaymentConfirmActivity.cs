@@ -22,7 +22,7 @@ namespace JalreTor
         protected override void OnCreate(Bundle bundle)
         {
             utilClass = new CoreUtils();
-            new Models.Emvco();
+            emvcoData = new Models.Emvco();
 
             base.OnCreate(bundle);
 
