@@ -35,6 +35,7 @@ namespace Android.App
         static BlockingCollection<Action> queue;
         static Thread mainThread;
         static int pending;
+        static long lastBackground;
 
         public static Activity Top => Stack.LastOrDefault();
         public static Dialog TopDialog => Dialogs.LastOrDefault(d => d.Owner == null || d.Owner == Top);
@@ -103,7 +104,11 @@ namespace Android.App
             return Build(XDocument.Load(xml).Root);
         }
 
-        public static void Post(Action action) => queue.Add(action);
+        public static void Post(Action action)
+        {
+            if (Thread.CurrentThread != mainThread) Interlocked.Exchange(ref lastBackground, Environment.TickCount64);
+            queue.Add(action);
+        }
 
         /// <summary>Runs on the UI thread: now when called there, else posted to the main loop.</summary>
         public static void OnUi(Action action)
@@ -123,14 +128,16 @@ namespace Android.App
             }
         }
 
-        /// <summary>Runs what is posted until no ProgressDialog shows, no async work is pending and nothing more comes.</summary>
+        /// <summary>Runs what is posted until no ProgressDialog shows, no async work is pending and nothing more comes
+        /// (a background thread of the app has been quiet for quietMs).</summary>
         public static void Settle(int quietMs = 150)
         {
             DateTime end = DateTime.Now.AddSeconds(20);
             while (DateTime.Now < end)
             {
-                bool busy = Dialogs.Any(d => d is ProgressDialog) || Volatile.Read(ref pending) > Fingerprints.Count + (Camera != null ? 1 : 0);
-                if (queue.TryTake(out Action action, busy ? 50 : quietMs)) Run(action);
+                bool busy = Dialogs.Any(d => d is ProgressDialog) || Volatile.Read(ref pending) > Fingerprints.Count + (Camera != null ? 1 : 0)
+                    || Environment.TickCount64 - Interlocked.Read(ref lastBackground) < quietMs;
+                if (queue.TryTake(out Action action, busy ? 20 : 30)) Run(action);
                 else if (!busy) return;
             }
         }

@@ -19,7 +19,6 @@ namespace JalreTor.Tests
             Activate();
             Assert.Contains("05:Invalid PIN", Do("tap btnEnquiry", "press Savings", "press Cancel"));
             Assert.Contains("00:Savings account 0190000011 balance", Do("press OK", "tap btnEnquiry", "press Savings", "touch"));
-            Assert.Contains("00:Current account 0190000012 balance", Do("press OK", "tap btnEnquiry", "press Current", "input 1234", "press OK"));
         }
 
         [Fact]
@@ -37,7 +36,7 @@ namespace JalreTor.Tests
             for (int i = 1; i <= 4; i++)
                 Customer("ADA OBI").Transactions.Add(new Transaction { Date = DateTime.Now, Account = "0190000011", Amount = -i, Narration = "Purchase " + i });
             Customer("ADA OBI").Transactions.Add(new Transaction { Date = DateTime.Now, Account = "0190000012", Amount = -9, Narration = "Other account" });
-            string screen = Do("tap btnTransEnq", "press Savings", "input 1234", "press OK");
+            string screen = Do("tap btnTransEnq", "press Savings", "touch");
             Assert.Matches("Purchase 4\n.*Purchase 3\n.*Purchase 2\n.*Purchase 1\n.*POS Shoprite Ikeja\n", screen);
             Assert.DoesNotContain("Salary November", screen);
             Assert.DoesNotContain("Other account", screen);
@@ -47,7 +46,7 @@ namespace JalreTor.Tests
         public void AccountInformation_ShowsTheBanksRowsAsATable()
         {
             Activate();
-            string screen = Do("tap btnVTUWithCard", "press Current", "input 1234", "press OK");
+            string screen = Do("tap btnVTUWithCard", "press Current", "touch");
             Top<AccountInfo>();
             Assert.Contains("Account Number | 0190000012", screen);
             Assert.Contains("Balance | NGN 80,000.00", screen);

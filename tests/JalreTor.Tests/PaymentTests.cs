@@ -78,11 +78,21 @@ namespace JalreTor.Tests
             Pin();
             Do("press OK", "back", "back", "tap btnFWT", "type destAccount 0190000021", "type amount 2500", "tap btnSend", "tap btnsendTransfer");
             Assert.Contains("Transaction Limit Exceeded: transaction limit is NGN 2,000.00", Pin());
+            Do("press OK");
+            for (int i = 0; i < 2; i++)
+            {
+                Do("type destAccount 0190000021", "type amount 2000", "tap btnSend", "tap btnsendTransfer");
+                Pin();
+                Do("tap btnChildCancel");
+            }
+            Do("type destAccount 0190000021", "type amount 1500", "tap btnSend", "tap btnsendTransfer");
+            Assert.Contains("Transaction Limit Exceeded: daily limit is NGN 5,000.00", Pin());
+            Assert.Equal(246000, Balance("0190000011"));
             Do("press OK", "back", "tap btnSETTINGS", "tap btnBlockDebit", "press Yes");
             Pin();
             Do("press OK", "back", "tap btnFWT", "type destAccount 0190000021", "type amount 100", "tap btnSend", "tap btnsendTransfer");
             Assert.Contains("Account Suspended: debits are blocked on your accounts", Pin());
-            Assert.Equal(250000, Balance("0190000011"));
+            Assert.Equal(246000, Balance("0190000011"));
         }
     }
 }
