@@ -19,6 +19,8 @@ namespace Android.App
     public static class Device
     {
         public const string AndroidId = "5f3a9c1e7b2d4086";
+        static readonly XNamespace android = "http://schemas.android.com/apk/res/android";
+        static readonly MainLoop loop = new MainLoop();
         public static Assembly App;
         public static readonly List<Activity> Stack = new List<Activity>();
         public static readonly List<Dialog> Dialogs = new List<Dialog>();
@@ -39,7 +41,8 @@ namespace Android.App
 
         public static Activity Top => Stack.LastOrDefault();
         public static Dialog TopDialog => Dialogs.LastOrDefault(d => d.Owner == null || d.Owner == Top);
-        public static bool Waiting(string sensor) => sensor == "camera" ? Camera != null : Fingerprints.Count > 0;
+        public static bool CameraOn => Camera != null;
+        public static bool FingerprintWaiting => Fingerprints.Count > 0;
 
         /// <summary>Installs the app: reads its manifest and resource table, and makes this thread the UI thread.</summary>
         public static void Install(Assembly app)
@@ -51,7 +54,6 @@ namespace Android.App
             queue = new BlockingCollection<Action>();
             Attach();
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-            XNamespace android = "http://schemas.android.com/apk/res/android";
             permissions = XDocument.Load(app.GetManifestResourceStream("AndroidManifest.xml")).Root
                 .Elements("uses-permission").Select(p => (string)p.Attribute(android + "name")).ToHashSet();
             Type resource = app.GetTypes().First(t => t.Name == "Resource" && t.GetNestedType("Layout") != null);
@@ -66,7 +68,7 @@ namespace Android.App
         public static void Attach()
         {
             mainThread = Thread.CurrentThread;
-            SynchronizationContext.SetSynchronizationContext(new MainLoop());
+            SynchronizationContext.SetSynchronizationContext(loop);
         }
 
         /// <summary>Starts the activity that the app marks as its launcher.</summary>
@@ -89,7 +91,6 @@ namespace Android.App
         /// <summary>Builds the views of a layout from its XML, as LayoutInflater does.</summary>
         internal static View Inflate(int layout, Context context)
         {
-            XNamespace android = "http://schemas.android.com/apk/res/android";
             View Build(XElement e)
             {
                 View view = Widgets.Create(e.Name.LocalName, context);
@@ -135,7 +136,7 @@ namespace Android.App
             DateTime end = DateTime.Now.AddSeconds(20);
             while (DateTime.Now < end)
             {
-                bool busy = Dialogs.Any(d => d is ProgressDialog) || Volatile.Read(ref pending) > Fingerprints.Count + (Camera != null ? 1 : 0)
+                bool busy = Dialogs.Any(d => d is ProgressDialog) || Volatile.Read(ref pending) > Fingerprints.Count + (CameraOn ? 1 : 0)
                     || Environment.TickCount64 - Interlocked.Read(ref lastBackground) < quietMs;
                 if (queue.TryTake(out Action action, busy ? 20 : 30)) Run(action);
                 else if (!busy) return;
@@ -146,10 +147,7 @@ namespace Android.App
         {
             if (intent.Component != null)
             {
-                var activity = (Activity)Activator.CreateInstance(intent.Component);
-                activity.Intent = intent;
-                activity.Caller = caller;
-                activity.RequestCode = requestCode;
+                Activity activity = New(intent.Component, intent, caller, requestCode);
                 Stack.Add(activity);
                 Run(() => activity.Create());
             }
@@ -160,6 +158,15 @@ namespace Android.App
                 Events.Add("Home screen: the app was left");
                 foreach (Activity activity in Stack.ToArray()) Close(activity);
             }
+        }
+
+        static Activity New(Type type, Intent intent, Activity caller, int requestCode)
+        {
+            var activity = (Activity)Activator.CreateInstance(type);
+            activity.Intent = intent;
+            activity.Caller = caller;
+            activity.RequestCode = requestCode;
+            return activity;
         }
 
         internal static void Finish(Activity activity)
@@ -176,10 +183,7 @@ namespace Android.App
 
         internal static void Recreate(Activity old)
         {
-            var activity = (Activity)Activator.CreateInstance(old.GetType());
-            activity.Intent = old.Intent;
-            activity.Caller = old.Caller;
-            activity.RequestCode = old.RequestCode;
+            Activity activity = New(old.GetType(), old.Intent, old.Caller, old.RequestCode);
             Stack[Stack.IndexOf(old)] = activity;
             Close(old);
             Run(() => activity.Create());

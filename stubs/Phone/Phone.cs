@@ -107,8 +107,8 @@ namespace StandInPhone
             {
                 screen.AppendLine("== " + top.Title + " ==");
                 Show(screen, top.Content, "");
-                if (Device.Waiting("camera")) screen.AppendLine("[camera on: hold a QR code to it (scan TEXT)]");
-                if (Device.Waiting("fingerprint")) screen.AppendLine("[fingerprint sensor waiting (touch)]");
+                if (Device.CameraOn) screen.AppendLine("[camera on: hold a QR code to it (scan TEXT)]");
+                if (Device.FingerprintWaiting) screen.AppendLine("[fingerprint sensor waiting (touch)]");
                 foreach (Dialog dialog in Device.Dialogs.Where(d => d.Owner == top))
                 {
                     screen.AppendLine(dialog is ProgressDialog ? "-- progress --" : "-- dialog --");
