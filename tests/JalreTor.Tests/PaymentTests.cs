@@ -46,7 +46,7 @@ namespace JalreTor.Tests
         }
 
         [Fact]
-        public void Airtime_ChecksTheNumber_DebitsTheAccount_AndRefusesMoreThanTheBalance()
+        public void Airtime_ChecksTheNumber_DebitsTheCheckedAccount_AndRefusesMoreThanTheBalance()
         {
             Activate();
             Assert.Contains("toast: Invalid mobile number", Do("tap btnAIRTime", "type rmobile 0803123456", "type ramount 500", "tap sendTopup"));
@@ -56,6 +56,9 @@ namespace JalreTor.Tests
             Do("press OK", "type ramount 300000", "tap sendTopup");
             Assert.Contains("Unable to Process", Pin());
             Assert.Equal(249500, Balance("0190000011"));
+            Do("press OK", "check radioButtonCur", "type ramount 2000", "tap sendTopup");
+            Assert.Contains("Airtime TopUp Successful", Pin());
+            Assert.Equal(78000, Balance("0190000012"));
         }
 
         [Fact]
