@@ -133,7 +133,10 @@ namespace JalreTor.Tests
         {
             Settings();
             Assert.Contains("toast: Enter your daily limit", Do("tap UpdateDebitLimit", "tap btnSendLimitRequest"));
-            Do("type OpenDailyLimitTop 5000", "type OpenTransactionLimitBottom 2000", "tap btnSendLimitRequest", "press Yes");
+            Do("type OpenDailyLimitTop 0", "type OpenTransactionLimitBottom 5000", "tap btnSendLimitRequest", "press Yes");
+            Assert.Contains("35:Invalid Amount: 0", Pin());
+            Assert.Equal(100000, Customer("ADA OBI").TransactionLimit);
+            Do("press OK", "type OpenDailyLimitTop 5000", "type OpenTransactionLimitBottom 2000", "tap btnSendLimitRequest", "press Yes");
             Assert.Contains("00:Limits updated: transaction limit NGN 2,000.00, daily limit NGN 5,000.00", Pin());
             Assert.Equal(2000, Customer("ADA OBI").TransactionLimit);
             Assert.Equal(5000, Customer("ADA OBI").DailyLimit);
