@@ -69,7 +69,7 @@ namespace JalreTor
             ISharedPreferences asharepref;
             string SecFile = "CBSecFile1";
             asharepref = GetSharedPreferences(SecFile, FileCreationMode.Private);
-            if (asharepref.GetString("Passwrd", "") != oldpassword.Text)
+            if (!CoreUtils.PasswordMatches(asharepref.GetString("Passwrd", ""), oldpassword.Text))
             {
                 Toast.MakeText(this, "Invalid Old Password", ToastLength.Short).Show();
                 return;
@@ -77,7 +77,7 @@ namespace JalreTor
 
             ISharedPreferencesEditor editorsecfile = asharepref.Edit();
             editorsecfile.PutString("UserID", userid.Text);
-            editorsecfile.PutString("Passwrd", newpassword.Text);
+            editorsecfile.PutString("Passwrd", CoreUtils.HashPassword(newpassword.Text));
             editorsecfile.PutBoolean("FirstRun", false);
             editorsecfile.Commit();
 

@@ -36,11 +36,12 @@ namespace JalreTor.Tests
         }
 
         [Fact]
-        public void Login_TakesTheSavedPassword_OrTheEnrolledFinger()
+        public void Login_TakesTheSavedPassword_KeptHashed_OrTheEnrolledFinger()
         {
             Assert.Contains("Application has to be activated before you can login", Do("tap btnproceed"));
             Do("back");
             Activate();
+            Assert.StartsWith("PBKDF2$", (string)Device.Preferences["CBSecFile1"]["Passwrd"]);
             Do("back", "tap btnproceed", "type etPassword wrong");
             Assert.Contains("Invalid User ID or Password", Do("tap logbutton"));
             Do("type etPassword secret", "tap logbutton");
@@ -49,6 +50,10 @@ namespace JalreTor.Tests
             Top<MainActivity>();
             Do("back", "tap btnproceed", "touch");
             Top<newMenuActivity>();
+            Device.Preferences["CBSecFile1"]["Passwrd"] = "secret";
+            Do("back", "tap btnproceed", "type etPassword secret", "tap logbutton");
+            Top<newMenuActivity>();
+            Assert.StartsWith("PBKDF2$", (string)Device.Preferences["CBSecFile1"]["Passwrd"]);
         }
     }
 }

@@ -118,11 +118,12 @@ namespace JalreTor
             srec = savvar.GetString("UserID", "");
             string srec1 = savvar.GetString("Passwrd", "");
 
-            if ((srec != (useredittext.Text)) || (srec1 != (Pass.Text)))
+            if ((srec != (useredittext.Text)) || !CoreUtils.PasswordMatches(srec1, Pass.Text))
             {
                 Android.Widget.Toast.MakeText(this, "Invalid User ID or Password", ToastLength.Short).Show();
                 return;
             }
+            savvar.Edit().PutString("Passwrd", CoreUtils.HashPassword(Pass.Text)).Commit();
 
 
             this.Finish();

@@ -5,6 +5,7 @@ using Android.Telephony;
 using Android.Widget;
 using System;
 using System.Diagnostics.Contracts;
+using System.Security.Cryptography;
 using System.Threading;
 using static Android.Views.View;
 
@@ -402,6 +403,25 @@ namespace JalreTor
             string sizevar = "00" + size.ToString();
             sizevar = Right(sizevar, 2);
             return theText + sizevar + theValue;
+        }
+
+        // The login password is kept as PBKDF2$salt$hash; a password saved as plain text before that still reads.
+        public static string HashPassword(string password)
+        {
+            byte[] salt = RandomNumberGenerator.GetBytes(16);
+            byte[] hash = Rfc2898DeriveBytes.Pbkdf2(password, salt, 100000, HashAlgorithmName.SHA256, 32);
+            return "PBKDF2$" + Convert.ToBase64String(salt) + "$" + Convert.ToBase64String(hash);
+        }
+
+        public static bool PasswordMatches(string saved, string password)
+        {
+            string[] parts = saved.Split('$');
+            if (parts.Length != 3 || parts[0] != "PBKDF2")
+            {
+                return saved == password;
+            }
+            byte[] hash = Rfc2898DeriveBytes.Pbkdf2(password, Convert.FromBase64String(parts[1]), 100000, HashAlgorithmName.SHA256, 32);
+            return CryptographicOperations.FixedTimeEquals(hash, Convert.FromBase64String(parts[2]));
         }
         string AccessString = "";
 

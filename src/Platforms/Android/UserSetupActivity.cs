@@ -100,7 +100,7 @@ namespace JalreTor
             var prefs = GetSharedPreferences(PREFERENCE_FILENAME, FileCreationMode.Private);
             var writePrefs = prefs.Edit();
             writePrefs.PutString("UserID", EditTextUserID.Text);
-            writePrefs.PutString("Passwrd", EditTextPass.Text);
+            writePrefs.PutString("Passwrd", CoreUtils.HashPassword(EditTextPass.Text));
             writePrefs.PutBoolean("FirstRun", false);
             writePrefs.PutString("AccountNo", EditTextAcctNo.Text);
             writePrefs.PutString("MobileNo", EditTextMobileNo.Text);

@@ -653,7 +653,7 @@ namespace JalreTor
 
 
             string uPassword = preferences.GetString("Passwrd", "");
-            if (uPassword != ePassword.Text)
+            if (!CoreUtils.PasswordMatches(uPassword, ePassword.Text))
             {
                 Toast.MakeText(this, "Invalid Password", ToastLength.Short).Show();
                 return;
@@ -662,7 +662,7 @@ namespace JalreTor
             ISharedPreferencesEditor editor = preferences.Edit();
 
             editor.PutString("UserID", NewUserID.Text);
-            editor.PutString("Passwrd", uPassword);
+            editor.PutString("Passwrd", CoreUtils.HashPassword(ePassword.Text));
             editor.PutBoolean("FirstRun", false);
             editor.Commit();
             Toast.MakeText(this, "User ID Successfully Changed", ToastLength.Short).Show();
