@@ -169,16 +169,16 @@ namespace Android.App
             return activity;
         }
 
+        /// <summary>Closes the activity and hands its result, as it stands now, to its caller: a SetResult after this is not seen.</summary>
         internal static void Finish(Activity activity)
         {
             if (!Stack.Contains(activity)) return;
+            Intent data = activity.ResultData?.Copy();
+            Result resultCode = activity.ResultCode;
             Close(activity);
             Activity caller = activity.Caller;
             if (caller != null && activity.RequestCode >= 0 && Stack.Contains(caller))
-            {
-                Intent data = activity.ResultData?.Copy();
-                Post(() => caller.ActivityResult(activity.RequestCode, activity.ResultCode, data));
-            }
+                Post(() => caller.ActivityResult(activity.RequestCode, resultCode, data));
         }
 
         internal static void Recreate(Activity old)
