@@ -36,6 +36,10 @@ namespace JalreTor
         }
         protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
         {
+            if (resultCode != Result.Ok)
+            {
+                return;
+            }
             string loginOption = data.GetStringExtra("LOGINOPTION");
             string lpin = data.GetStringExtra("LOGINPIN");
             string loginValidity = data.GetStringExtra("LOGINVALIDITY");

@@ -25,6 +25,8 @@ namespace JalreTor.Tests
         public void Balance_IsTheAccountsBalance_AndAWrongPinGets05()
         {
             Activate();
+            Do("tap btnEnquiry", "press Savings");
+            DenyPin<newMenuActivity>();
             Assert.Contains("00:Savings account 0190000011 balance: NGN 250,000.00", Do("tap btnEnquiry", "press Savings", "input 1234", "press OK"));
             Assert.Contains("05:Invalid PIN", Do("press OK", "tap btnEnquiry", "press Savings", "input 4321", "press OK"));
         }
@@ -102,6 +104,8 @@ namespace JalreTor.Tests
         public void AccountNumbers_AreTheCustomers()
         {
             Settings();
+            Do("tap FetchAcctNo");
+            DenyPin<newSettingsOptionsActivity>();
             Assert.Contains("00:Your account numbers: Savings 0190000011, Current 0190000012, Loan 0190000013", Do("tap FetchAcctNo", "input 1234", "press OK"));
         }
 
@@ -134,6 +138,8 @@ namespace JalreTor.Tests
             Settings();
             Assert.Contains("toast: Enter your daily limit", Do("tap UpdateDebitLimit", "tap btnSendLimitRequest"));
             Do("type OpenDailyLimitTop 0", "type OpenTransactionLimitBottom 5000", "tap btnSendLimitRequest", "press Yes");
+            DenyPin<UpdateLimitActivity>();
+            Do("tap btnSendLimitRequest", "press Yes");
             Assert.Contains("35:Invalid Amount: 0", Pin());
             Assert.Equal(100000, Customer("ADA OBI").TransactionLimit);
             Do("press OK", "type OpenDailyLimitTop 5000", "type OpenTransactionLimitBottom 2000", "tap btnSendLimitRequest", "press Yes");

@@ -38,6 +38,8 @@ namespace JalreTor.Tests
             Activate();
             Assert.Contains("NQR is not active for ADA OBI", Do("tap btnNFCCheckOut", "tap btnDisplayNQR"));
             Do("press OK", "tap closeDQR1", "tap btnActivateNQR");
+            DenyPin<NQRServices>();
+            Do("tap btnActivateNQR");
             Assert.Contains("NQR is active for ADA OBI: sub-merchant number 01900000001", Pin());
             Assert.Equal("01900000001", Customer("ADA OBI").SubMerchantNo);
         }
@@ -94,6 +96,8 @@ namespace JalreTor.Tests
             Activate();
             Do("tap btnNFCCheckOut", "tap btnSendNQRPayment", "tap btnStart");
             Assert.Contains("tvAmount (TextView): 750.00", Do("scan " + code));
+            Do("tap btnSaveBeneficiary");
+            DenyPin<NQRCodePaymentConfirmActivity>();
             Do("tap btnSaveBeneficiary");
             Assert.Contains("NQR payment of NGN 750.00 to MUSA BELLO successful", Pin());
             Assert.Equal(120750, Balance("0190000021"));

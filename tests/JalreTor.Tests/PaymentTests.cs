@@ -17,6 +17,8 @@ namespace JalreTor.Tests
             Assert.Contains("toast: Enter Amount", Do("tap btnSend"));
             Assert.Contains("tvAccountName (TextView): MUSA BELLO", Do("type amount 1000", "tap btnSend"));
             Do("tap btnsendTransfer");
+            DenyPin<FTWithinConfirmActivity>();
+            Do("tap btnsendTransfer");
             Assert.Contains("Transfer to MUSA BELLO was successfull", Pin());
             Assert.Contains("Sound played: raw/success", Screen);
             Assert.Equal(79000, Balance("0190000012"));
@@ -69,6 +71,8 @@ namespace JalreTor.Tests
             Assert.Contains("2. Meter Maintenance Fee(2000)", Do("pick list 0"));
             Assert.Contains("toast: Meter Number", Do("pick BillersList 1", "type txtAmount 3000", "tap btnProceed"));
             Do("type txtMeterNo 45012345678", "tap btnProceed", "press Yes");
+            DenyPin<BillsPaymentActivity>();
+            Do("tap btnProceed", "press Yes");
             Assert.Contains("00: Payment of NGN 3,000.00 to Ikeja Electric for Prepaid Token, Meter Number 45012345678", Pin());
             Assert.Equal(247000, Balance("0190000011"));
         }

@@ -35,6 +35,18 @@ namespace JalreTor.Tests
         /// <summary>Types the PIN on PINBiometricActivity and presses OK.</summary>
         protected string Pin(string pin = "1234") => Do("input " + pin, "press OK");
 
+        /// <summary>The user denies the phone permission that PINBiometricActivity asks for: it closes with no result,
+        /// and the activity that asked for the PIN stays as it was.</summary>
+        protected void DenyPin<T>() where T : Activity
+        {
+            Top<PINBiometricActivity>();
+            Device.Attach();
+            Device.Top.OnRequestPermissionsResult(0, new[] { Android.Manifest.Permission.ReadPhoneState }, new[] { Android.Content.PM.Permission.Denied });
+            Device.Settle();
+            Assert.DoesNotContain("CRASH", Phone.Screen());
+            Top<T>();
+        }
+
         protected static Customer Customer(string name) => Bank.State.Customers.First(c => c.Name == name);
 
         protected static decimal Balance(string number) => Bank.State.Customers.SelectMany(c => c.Accounts).First(a => a.Number == number).Balance;

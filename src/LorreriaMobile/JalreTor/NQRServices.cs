@@ -52,6 +52,10 @@ namespace JalreTor
         protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
         {
 
+            if (resultCode != Result.Ok)
+            {
+                return;
+            }
             string LoginOption = data.GetStringExtra("LOGINOPTION");
             string LoginPIN = data.GetStringExtra("LOGINPIN");
             string LoginValidity = data.GetStringExtra("LOGINVALIDITY");

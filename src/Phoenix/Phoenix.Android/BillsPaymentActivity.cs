@@ -207,6 +207,10 @@ namespace JalreTor
 
         protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
         {
+            if (resultCode != Result.Ok)
+            {
+                return;
+            }
             string LOGINOPTION = data.GetStringExtra("LOGINOPTION");
             string LOGINPIN = data.GetStringExtra("LOGINPIN");
             string LOGINVALIDITY = data.GetStringExtra("LOGINVALIDITY");

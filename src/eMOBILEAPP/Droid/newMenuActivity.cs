@@ -180,6 +180,10 @@ namespace JalreTor
 
         protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
         {
+            if (resultCode != Result.Ok)
+            {
+                return;
+            }
             string returnedData = data.GetStringExtra("LOGINOPTION");
             string returnedData2 = data.GetStringExtra("LOGINPIN");
             string returnedData3 = data.GetStringExtra("LOGINVALIDITY");

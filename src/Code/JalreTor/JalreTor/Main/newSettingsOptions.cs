@@ -75,6 +75,10 @@ namespace JalreTor
         #region Biometric Login
         protected override void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
         {
+            if (resultCode != Result.Ok)
+            {
+                return;
+            }
             switch (requestCode)
             {
                 case (int)RequestCodes.FETCH_ACCTNO:

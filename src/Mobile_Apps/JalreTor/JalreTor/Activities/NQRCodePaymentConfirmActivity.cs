@@ -68,6 +68,10 @@ namespace JalreTor
 
         protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
         {
+            if (resultCode != Result.Ok)
+            {
+                return;
+            }
             String loginOption = data.GetStringExtra("LOGINOPTION");
             String lpin = data.GetStringExtra("LOGINPIN");
             String loginValidity = data.GetStringExtra("LOGINVALIDITY");
