@@ -149,10 +149,13 @@ namespace JalreTor.Tests
         }
 
         [Fact]
-        public void BlockDebits_BlocksTheCustomersAccounts()
+        public void BlockDebits_NeedsThePin_ThenBlocksTheCustomersAccounts()
         {
             Settings();
             Do("tap btnBlockDebit", "press Yes");
+            Assert.Contains("05:Invalid PIN", Pin("9999"));
+            Assert.False(Customer("ADA OBI").Blocked);
+            Do("press OK", "tap btnBlockDebit", "press Yes");
             Assert.Contains("00:Debits are now blocked on your accounts 0190000011, 0190000012", Pin());
             Assert.True(Customer("ADA OBI").Blocked);
         }

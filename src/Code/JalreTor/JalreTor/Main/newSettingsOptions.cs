@@ -456,7 +456,7 @@ namespace JalreTor
             string SimSerial = "";
             string strDeviceID = GetDeviceId(ref SimSerial);
 
-            string RequestMsg = DateTime.Now.ToString("yyMMddHHmmss") + "BDDEVID" + strDeviceID.Length.ToString("00") + strDeviceID + "LOGINOPTION" + loginOption.Length.ToString("00") + loginOption + "OFICODE" + Oficode.Length.ToString("00") + Oficode + "SIMID" + SimSerial.Length.ToString("00") + SimSerial + "USERID" + Intent.GetStringExtra("UserID").Length.ToString("00") + Intent.GetStringExtra("UserID") ;
+            string RequestMsg = DateTime.Now.ToString("yyMMddHHmmss") + "BDDEVID" + strDeviceID.Length.ToString("00") + strDeviceID + "LOGINOPTION" + loginOption.Length.ToString("00") + loginOption + "OFICODE" + Oficode.Length.ToString("00") + Oficode + "SIMID" + SimSerial.Length.ToString("00") + SimSerial + "USERID" + Intent.GetStringExtra("UserID").Length.ToString("00") + Intent.GetStringExtra("UserID") + "SECPARM" + lpin.Length.ToString("00") + lpin;
 
             new System.Threading.Thread(() =>
             {
