@@ -173,7 +173,7 @@ namespace JalreTor
 			{
 				Toast.MakeText(this, "Enter Amount", ToastLength.Short).Show();
 			}
-			else if (Convert.ToDecimal(amount.Text) <= 0)
+			else if (!decimal.TryParse(amount.Text, out decimal transferAmount) || transferAmount <= 0)
 			{
 				Toast.MakeText(this, "Invalid Amount", ToastLength.Short).Show();
 			}

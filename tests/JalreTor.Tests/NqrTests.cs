@@ -77,6 +77,7 @@ namespace JalreTor.Tests
             Do("tap btnNFCCheckOut", "tap btnSendNQRPayment", "tap btnStart");
             Assert.Contains("Unable to Decode NQR Code", Do("scan RendaDor"));
             Assert.Contains("Enter Amount to Pay", Do("press OK", "tap btnStart", "scan " + code));
+            Assert.Contains("Enter Amount to Pay", Do("press OK"));
             string confirm = Do("input 1500", "press OK");
             Assert.Contains("tvAccountName (TextView): MUSA BELLO", confirm);
             Assert.Contains("tvAmount (TextView): 1,500.00", confirm);

@@ -52,7 +52,8 @@ namespace JalreTor.Tests
         {
             Activate();
             Assert.Contains("toast: Invalid mobile number", Do("tap btnAIRTime", "type rmobile 0803123456", "type ramount 500", "tap sendTopup"));
-            Do("type rmobile 08031234567", "tap sendTopup");
+            Assert.Contains("toast: Invalid recharge amount", Do("type rmobile 08031234567", "type ramount .", "tap sendTopup"));
+            Do("type ramount 500", "tap sendTopup");
             Assert.Contains("Airtime TopUp Successful", Pin());
             Assert.Equal(249500, Balance("0190000011"));
             Do("press OK", "type ramount 300000", "tap sendTopup");
@@ -69,8 +70,10 @@ namespace JalreTor.Tests
             Activate();
             Assert.Contains("1. DSTV", Do("tap btnPAYTax"));
             Assert.Contains("2. Meter Maintenance Fee(2000)", Do("pick list 0"));
-            Assert.Contains("toast: Meter Number", Do("pick BillersList 1", "type txtAmount 3000", "tap btnProceed"));
-            Do("type txtMeterNo 45012345678", "tap btnProceed", "press Yes");
+            Assert.Contains("txtAmount (EditText): \"0\"", Do("pick BillersList 2", "pick BillersList 1"));
+            Assert.Contains("toast: Meter Number", Do("type txtAmount 3000", "tap btnProceed"));
+            Assert.Contains("toast: Enter Amount", Do("type txtMeterNo 45012345678", "type txtAmount", "tap btnProceed"));
+            Do("type txtAmount 3000", "tap btnProceed", "press Yes");
             DenyPin<BillsPaymentActivity>();
             Do("tap btnProceed", "press Yes");
             Assert.Contains("00: Payment of NGN 3,000.00 to Ikeja Electric for Prepaid Token, Meter Number 45012345678", Pin());

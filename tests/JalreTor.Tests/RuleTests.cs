@@ -32,9 +32,12 @@ namespace JalreTor.Tests
         {
             Activate();
             Assert.Contains("toast: Invalid Amount", Do("tap btnFWT", "type destAccount 0190000021", "type amount 0", "tap btnSend"));
-            Assert.Contains("Select Destination Bank or Saved Beneficiary !", Do("back", "tap btnFIT", "pick spzCategory 2", "tap btnSubmit"));
+            Assert.Contains("toast: Invalid Amount", Do("type amount .", "tap btnSend"));
+            Assert.Contains("Select Destination Bank or Saved Beneficiary !", Do("back", "tap btnFIT", "tap btnSubmit"));
+            Assert.Contains("Select Destination Bank or Saved Beneficiary !", Do("press OK", "pick spzCategory 2", "tap btnSubmit"));
             Assert.Contains("Enter beneficiary account", Do("press OK", "pick spzBanks 2", "tap btnSubmit"));
             Assert.Contains("Enter valid Transfer amount", Do("press OK", "type edAccountNo 0123456789", "tap btnSubmit"));
+            Assert.Contains("Enter valid Transfer amount", Do("press OK", "type edAmount .", "tap btnSubmit"));
             Assert.Equal(250000, Balance("0190000011"));
         }
 

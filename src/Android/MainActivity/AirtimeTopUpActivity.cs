@@ -96,7 +96,7 @@ namespace JalreTor
                 Toast.MakeText(this, "Enter recharge amount", ToastLength.Short).Show();
                 return;
             }
-            if (Convert.ToDecimal(ramount.Text) <= 0)
+            if (!decimal.TryParse(ramount.Text, out decimal rechargeAmount) || rechargeAmount <= 0)
             {
                 Toast.MakeText(this, "Invalid recharge amount", ToastLength.Short).Show();
                 return;

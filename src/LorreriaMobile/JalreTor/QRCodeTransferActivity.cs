@@ -169,7 +169,7 @@ namespace JalreTor
                         myInput.InputType = Android.Text.InputTypes.ClassNumber | Android.Text.InputTypes.NumberFlagDecimal;
                         alert.SetView(myInput);
                         alert.SetButton("OK",
-                            (o, args) => { dAmount = System.Convert.ToDecimal(myInput.Text); StartConfirmation(); });
+                            (o, args) => { if (!decimal.TryParse(myInput.Text, out dAmount)) { alert.Show(); return; } StartConfirmation(); });
                         alert.SetButton2("Cancel", (o, args) => { return; });
                         alert.Show();
                         });

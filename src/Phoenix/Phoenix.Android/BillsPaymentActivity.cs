@@ -157,10 +157,7 @@ namespace JalreTor
         {
             EditText PaymentAmount = FindViewById<EditText>(Resource.Id.txtAmount);
             PaymentAmount.Text = Convert.ToString(Convert.ToDecimal(PaymentAmounts[e.Position]) / 100M);
-            if (Convert.ToDecimal(PaymentAmounts[e.Position]) > 0.0M )
-            {
-                PaymentAmount.Enabled = false;
-            }
+            PaymentAmount.Enabled = !isAmountFixed[e.Position];
         }
         void resetformclicked(object sender, EventArgs e)
         {
@@ -184,7 +181,7 @@ namespace JalreTor
                 return;
             }
             EditText txtAmount = FindViewById<EditText>(Resource.Id.txtAmount);
-            if (Convert.ToDecimal(txtAmount.Text) <= 0.00M)
+            if (!decimal.TryParse(txtAmount.Text, out decimal billAmount) || billAmount <= 0.00M)
             {
                 Toast.MakeText(this, "Enter Amount ", ToastLength.Short).Show();
                 return;

@@ -153,11 +153,11 @@ namespace JalreTor
 
             string acctType;
 
-            string dbank = banksSelected.SelectedItem.ToString();
+            string dbank = banksSelected.SelectedItem?.ToString();
             var dBankId = banksSelected.SelectedItemId;
             string dBankCode = SelectedBankCode;
 
-            if ((dBankId == 0) || (dBankCode == "00"))
+            if ((dBankId <= 0) || (dBankCode == "00"))
             {
                 showMessage("Select Destination Bank or Saved Beneficiary !");
                 return;
@@ -194,7 +194,7 @@ namespace JalreTor
                 return;
             }
 
-            if ((amount.Text == "") || (amount.Text == null) || (Convert.ToDecimal(amount.Text)<=0 ))
+            if ((amount.Text == "") || (amount.Text == null) || (!decimal.TryParse(amount.Text, out decimal transferAmount) || transferAmount <= 0))
             {
                 showMessage("Enter valid Transfer amount");
                 return;
