@@ -210,7 +210,7 @@ namespace Android.App
             touch.TrySetResult(enrolled);
         }
 
-        /// <summary>The camera sees a QR code holding the text.</summary>
+        /// <summary>The camera sees a QR code holding the text; null closes the camera without one.</summary>
         public static bool Scan(string text)
         {
             TaskCompletionSource<string> camera = Camera;

@@ -143,12 +143,12 @@ namespace ZXing.Mobile
 
         public void ToggleTorch() { }
 
-        /// <summary>Opens the camera and waits until it sees a code.</summary>
+        /// <summary>Opens the camera and waits until it sees a code; closed with back, it gives no result.</summary>
         public async Task<Result> Scan(MobileBarcodeScanningOptions options)
         {
             Device.Camera = new TaskCompletionSource<string>();
             string text = await Device.Camera.Task;
-            return new Result(text, null, null, BarcodeFormat.QR_CODE);
+            return text == null ? null : new Result(text, null, null, BarcodeFormat.QR_CODE);
         }
     }
 

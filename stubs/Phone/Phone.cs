@@ -76,7 +76,8 @@ namespace StandInPhone
                 case "touch":
                     return Device.Touch(rest != "wrong") ? null : "nothing is waiting for a fingerprint";
                 case "back":
-                    if (Device.TopDialog != null)
+                    if (Device.CameraOn) Device.Scan(null);
+                    else if (Device.TopDialog != null)
                     {
                         if (Device.TopDialog.Cancelable) Device.TopDialog.Dismiss();
                     }
