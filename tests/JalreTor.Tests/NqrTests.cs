@@ -74,8 +74,10 @@ namespace JalreTor.Tests
             string code = MerchantsStaticCode();
             Do("tap closeDQR1", "back", "back", "back");
             Activate();
-            Do("tap btnNFCCheckOut", "tap btnSendNQRPayment", "tap btnStart");
-            Assert.Contains("Unable to Decode NQR Code", Do("scan RendaDor"));
+            Do("tap btnNFCCheckOut", "tap btnSendNQRPayment", "tap btnStart", "back");
+            Assert.DoesNotContain("CRASH", Screen);
+            Top<QRCodeTransferActivity>();
+            Assert.Contains("Unable to Decode NQR Code", Do("tap btnStart", "scan RendaDor"));
             Assert.Contains("Enter Amount to Pay", Do("press OK", "tap btnStart", "scan " + code));
             Assert.Contains("Enter Amount to Pay", Do("press OK"));
             string confirm = Do("input 1500", "press OK");

@@ -78,6 +78,10 @@ namespace JalreTor
         private void HandleScanResult(ZXing.Result result, string menuitem)
         {
             string dResponse;
+            if (result == null)
+            {
+                return;
+            }
             documentID = result.Text;
             if (string.IsNullOrWhiteSpace(documentID))
             {
