@@ -37,7 +37,10 @@ namespace JalreTor.Tests
             Do("pick spzBanks 1", "type edAccountNo 301234567", "type edAmount 500");
             Assert.Contains("Invalid NUBAN number", Do("tap btnSubmit"));
             Do("press OK", "type edAccountNo 3012345678", "pick spzBeneFlag 1");
-            Assert.Contains("txDEBITACCTTYP (TextView): CHIDI EZE", Do("tap btnSubmit"));
+            string confirm = Do("tap btnSubmit");
+            Assert.Contains("txACCTNAME (TextView): CHIDI EZE", confirm);
+            Assert.Contains("txDEBITACCTTYP (TextView): Savings", confirm);
+            Assert.Contains("txCREDITACCTTYP (TextView): 10", confirm);
             Do("tap btnOk");
             Assert.Contains("Transfer to CHIDI EZE was successfull", Pin());
             Assert.Equal(249500, Balance("0190000011"));

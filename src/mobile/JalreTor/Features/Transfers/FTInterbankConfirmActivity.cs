@@ -63,9 +63,9 @@ namespace JalreTor
             acctNoTextView.Text = Intent.GetStringExtra("AccountNo");
             transAmount.Text = Intent.GetStringExtra("Amount");
             bankName.Text = Intent.GetStringExtra("Bank");
-            sourcedebitacctyp.Text = Intent.GetStringExtra("AccountName");
-            destcreditacctyp.Text = Intent.GetStringExtra("AcctType");
-            acctName.Text = Intent.GetStringExtra("DestAcctType");
+            sourcedebitacctyp.Text = Intent.GetStringExtra("AcctType");
+            destcreditacctyp.Text = Intent.GetStringExtra("DestAcctType");
+            acctName.Text = Intent.GetStringExtra("AccountName");
             remarks.Text = Intent.GetStringExtra("TransferRemarks");
 
 
