@@ -118,7 +118,8 @@ namespace JalreTor
             int selIndex = e.Position;
             if (selIndex == 0) { return; }
             SelectedCategory = CodeOfCategory(selIndex);
-            populateBanks(SelectedCategory);
+            string category = SelectedCategory;
+            new Thread(new ThreadStart(delegate { populateBanks(category); })).Start();
         }
 
         private void BanksSpinner_ItemSelected(object sender, AdapterView.ItemSelectedEventArgs e)
