@@ -274,7 +274,7 @@ namespace JalreTor
 				if (m_manager.Imei != null)
 				{
 					MobileID = m_manager.Imei;
-					SimSerial = m_manager.SimSerialNumber;
+					SimSerial = m_manager.SimSerialNumber ?? "";
 				}
 				else
 				{

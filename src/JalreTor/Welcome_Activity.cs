@@ -179,7 +179,7 @@ namespace JalreTor
                 string DeviceID;
                 if (mTelephonyMgr.Imei != null)
                 {
-                    DeviceID = mTelephonyMgr.Imei; SimSerial = mTelephonyMgr.SimSerialNumber; return DeviceID;
+                    DeviceID = mTelephonyMgr.Imei; SimSerial = mTelephonyMgr.SimSerialNumber ?? ""; return DeviceID;
                 }
                 else
                 {

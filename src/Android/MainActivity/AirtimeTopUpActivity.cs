@@ -130,7 +130,7 @@ namespace JalreTor
             if (tMgr.Imei != null)
             {
                 MyAndroidId = tMgr.Imei;
-                SimSerial = tMgr.SimSerialNumber;
+                SimSerial = tMgr.SimSerialNumber ?? "";
             }
             else
             {

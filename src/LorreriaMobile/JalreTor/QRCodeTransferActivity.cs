@@ -353,7 +353,7 @@ namespace JalreTor
                 if (manager.Imei != null)
                 {
                     userdevid = manager.Imei;
-                    SimSerial = manager.SimSerialNumber;
+                    SimSerial = manager.SimSerialNumber ?? "";
                 }
                 else
                 {

@@ -428,7 +428,7 @@ namespace JalreTor
                 if (manager.Imei != null)
                 {
                     dResponse = manager.Imei;
-                    SimSerial = manager.SimSerialNumber;
+                    SimSerial = manager.SimSerialNumber ?? "";
                 }
                 else
                 {

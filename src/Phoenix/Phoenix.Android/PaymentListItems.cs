@@ -148,7 +148,7 @@ namespace JalreTor
                 if (manager.Imei != null)
                 {
                     dResponse = manager.Imei;
-                    SimSerial = manager.SimSerialNumber;
+                    SimSerial = manager.SimSerialNumber ?? "";
                 }
                 else
                 {

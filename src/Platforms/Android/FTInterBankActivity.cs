@@ -98,7 +98,7 @@ namespace JalreTor
                 var telephonyManager = (TelephonyManager)GetSystemService(TelephonyService);
                 if (telephonyManager.Imei!=null){
                     devid = telephonyManager.Imei;
-                    SimSerial = telephonyManager.SimSerialNumber;
+                    SimSerial = telephonyManager.SimSerialNumber ?? "";
                 }
                 else
                 {

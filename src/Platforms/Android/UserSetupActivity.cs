@@ -347,7 +347,7 @@ namespace JalreTor
                 if (telephonyManager.Imei != null)
                 {
                     deviceId = telephonyManager.Imei;
-                    SimSerial = telephonyManager.SimSerialNumber;
+                    SimSerial = telephonyManager.SimSerialNumber ?? "";
                 }
                 else
                 {

@@ -171,7 +171,7 @@ namespace JalreTor
                 if (telephonyManager.Imei != null)
                 {
                     deviceId = telephonyManager.Imei;
-                    SimSerial = telephonyManager.SimSerialNumber;
+                    SimSerial = telephonyManager.SimSerialNumber ?? "";
                 }
                 else
                 {
@@ -273,7 +273,7 @@ namespace JalreTor
                 if (telephonyManager.Imei != null)
                 {
                     deviceId = telephonyManager.Imei;
-                    SimSerial = telephonyManager.SimSerialNumber;
+                    SimSerial = telephonyManager.SimSerialNumber ?? "";
                 }
                 else
                 {

@@ -505,7 +505,7 @@ namespace JalreTor
             if (tm.Imei != null)
             {
                 DeviceId = tm.Imei;
-                SIMSerial = tm.SimSerialNumber;
+                SIMSerial = tm.SimSerialNumber ?? "";
             }
             else
             {

@@ -221,7 +221,7 @@ namespace JalreTor
                 if (mTelephonyMgr.Imei != null)
                 {
                     strDeviceID = mTelephonyMgr.Imei;
-                    SimSerial = mTelephonyMgr.SimSerialNumber;
+                    SimSerial = mTelephonyMgr.SimSerialNumber ?? "";
                 }
                 else
                 {

@@ -261,7 +261,7 @@ namespace JalreTor
                 if (telephonyManager.Imei != null)
                 {
                     deviceid = telephonyManager.Imei;
-                    SimSerial = telephonyManager.SimSerialNumber;
+                    SimSerial = telephonyManager.SimSerialNumber ?? "";
                 }
                 else
                 {

@@ -82,7 +82,7 @@ namespace JalreTor
                 if (telephonyManager.Imei != null)
                 {
                     deviceid = telephonyManager.Imei;
-                    SimSerial = telephonyManager.SimSerialNumber;
+                    SimSerial = telephonyManager.SimSerialNumber ?? "";
                 }
                 else
                 {

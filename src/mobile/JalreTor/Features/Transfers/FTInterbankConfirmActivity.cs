@@ -322,7 +322,7 @@ namespace JalreTor
                 {
 
                     myDeviceId = myTelephonyManager.Imei;
-                    SimSerial = myTelephonyManager.SimSerialNumber;
+                    SimSerial = myTelephonyManager.SimSerialNumber ?? "";
                 }
                 else
                 {
