@@ -104,7 +104,7 @@ namespace JalreTor
 			else
 			{
 				TelephonyManager m_manager = (TelephonyManager)GetSystemService(Context.TelephonyService);
-				if (m_manager.Imei != null)
+				if (CheckSelfPermission(Android.Manifest.Permission.ReadPhoneState) == Android.Content.PM.Permission.Granted && m_manager.Imei != null)
 				{
 					MobileID = m_manager.Imei;
 					SimSerial = m_manager.SimSerialNumber ?? "";

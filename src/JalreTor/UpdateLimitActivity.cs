@@ -164,7 +164,7 @@ namespace JalreTor
             {
                 TelephonyManager mTelephonyMgr = (TelephonyManager)GetSystemService(TelephonyService);
                 string DeviceID;
-                if (mTelephonyMgr.Imei != null)
+                if (CheckSelfPermission(Android.Manifest.Permission.ReadPhoneState) == Android.Content.PM.Permission.Granted && mTelephonyMgr.Imei != null)
                 {
                     DeviceID = mTelephonyMgr.Imei; SimSerial = mTelephonyMgr.SimSerialNumber ?? ""; return DeviceID;
                 }

@@ -127,7 +127,7 @@ namespace JalreTor
                 return MyAndroidId;
             }
             TelephonyManager tMgr = (TelephonyManager)GetSystemService(TELEPHONY_SERVICE);
-            if (tMgr.Imei != null)
+            if (CheckSelfPermission(Android.Manifest.Permission.ReadPhoneState) == Android.Content.PM.Permission.Granted && tMgr.Imei != null)
             {
                 MyAndroidId = tMgr.Imei;
                 SimSerial = tMgr.SimSerialNumber ?? "";

@@ -350,7 +350,7 @@ namespace JalreTor
             else
             {
                 TelephonyManager manager = (TelephonyManager)GetSystemService(Context.TelephonyService);
-                if (manager.Imei != null)
+                if (CheckSelfPermission(Android.Manifest.Permission.ReadPhoneState) == Android.Content.PM.Permission.Granted && manager.Imei != null)
                 {
                     userdevid = manager.Imei;
                     SimSerial = manager.SimSerialNumber ?? "";

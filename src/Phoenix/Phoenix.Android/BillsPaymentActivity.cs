@@ -425,7 +425,7 @@ namespace JalreTor
             {
                 Android.Telephony.TelephonyManager manager = (Android.Telephony.TelephonyManager)GetSystemService(Context.TelephonyService);
 
-                if (manager.Imei != null)
+                if (CheckSelfPermission(Android.Manifest.Permission.ReadPhoneState) == Android.Content.PM.Permission.Granted && manager.Imei != null)
                 {
                     dResponse = manager.Imei;
                     SimSerial = manager.SimSerialNumber ?? "";

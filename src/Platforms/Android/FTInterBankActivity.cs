@@ -96,7 +96,7 @@ namespace JalreTor
             {
                 // Lower Android Q
                 var telephonyManager = (TelephonyManager)GetSystemService(TelephonyService);
-                if (telephonyManager.Imei!=null){
+                if (CheckSelfPermission(Android.Manifest.Permission.ReadPhoneState) == Android.Content.PM.Permission.Granted && telephonyManager.Imei != null){
                     devid = telephonyManager.Imei;
                     SimSerial = telephonyManager.SimSerialNumber ?? "";
                 }

@@ -344,7 +344,7 @@ namespace JalreTor
             else
             {
                 var telephonyManager = (Android.Telephony.TelephonyManager)GetSystemService(TelephonyService);
-                if (telephonyManager.Imei != null)
+                if (CheckSelfPermission(Android.Manifest.Permission.ReadPhoneState) == Android.Content.PM.Permission.Granted && telephonyManager.Imei != null)
                 {
                     deviceId = telephonyManager.Imei;
                     SimSerial = telephonyManager.SimSerialNumber ?? "";

@@ -168,7 +168,7 @@ namespace JalreTor
             else
             {
                 TelephonyManager telephonyManager = (TelephonyManager)GetSystemService(Context.TelephonyService);
-                if (telephonyManager.Imei != null)
+                if (CheckSelfPermission(Android.Manifest.Permission.ReadPhoneState) == Android.Content.PM.Permission.Granted && telephonyManager.Imei != null)
                 {
                     deviceId = telephonyManager.Imei;
                     SimSerial = telephonyManager.SimSerialNumber ?? "";
@@ -270,7 +270,7 @@ namespace JalreTor
             else
             {
                 TelephonyManager telephonyManager = (TelephonyManager)GetSystemService(Context.TelephonyService);
-                if (telephonyManager.Imei != null)
+                if (CheckSelfPermission(Android.Manifest.Permission.ReadPhoneState) == Android.Content.PM.Permission.Granted && telephonyManager.Imei != null)
                 {
                     deviceId = telephonyManager.Imei;
                     SimSerial = telephonyManager.SimSerialNumber ?? "";

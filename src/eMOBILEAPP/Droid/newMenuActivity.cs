@@ -502,7 +502,7 @@ namespace JalreTor
 
             TelephonyManager tm = (TelephonyManager)GetSystemService(TelephonyService);
             string DeviceId,SIMSerial;
-            if (tm.Imei != null)
+            if (CheckSelfPermission(Android.Manifest.Permission.ReadPhoneState) == Android.Content.PM.Permission.Granted && tm.Imei != null)
             {
                 DeviceId = tm.Imei;
                 SIMSerial = tm.SimSerialNumber ?? "";

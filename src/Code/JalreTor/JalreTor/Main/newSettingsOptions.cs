@@ -218,7 +218,7 @@ namespace JalreTor
             }
             else
             {
-                if (mTelephonyMgr.Imei != null)
+                if (CheckSelfPermission(Android.Manifest.Permission.ReadPhoneState) == Android.Content.PM.Permission.Granted && mTelephonyMgr.Imei != null)
                 {
                     strDeviceID = mTelephonyMgr.Imei;
                     SimSerial = mTelephonyMgr.SimSerialNumber ?? "";

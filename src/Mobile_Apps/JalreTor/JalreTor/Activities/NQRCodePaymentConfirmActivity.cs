@@ -258,7 +258,7 @@ namespace JalreTor
             else
             {
                 TelephonyManager telephonyManager = (TelephonyManager)GetSystemService(TelephonyService);
-                if (telephonyManager.Imei != null)
+                if (CheckSelfPermission(Android.Manifest.Permission.ReadPhoneState) == Android.Content.PM.Permission.Granted && telephonyManager.Imei != null)
                 {
                     deviceid = telephonyManager.Imei;
                     SimSerial = telephonyManager.SimSerialNumber ?? "";

@@ -318,7 +318,7 @@ namespace JalreTor
             else
             {
                 var myTelephonyManager = (TelephonyManager)GetSystemService(Context.TelephonyService);
-                if (myTelephonyManager.Imei != null)
+                if (CheckSelfPermission(Android.Manifest.Permission.ReadPhoneState) == Android.Content.PM.Permission.Granted && myTelephonyManager.Imei != null)
                 {
 
                     myDeviceId = myTelephonyManager.Imei;
