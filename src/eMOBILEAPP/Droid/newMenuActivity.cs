@@ -338,7 +338,7 @@ namespace JalreTor
                 {
                     progress.Dismiss();
 
-                    if (dResponse.Substring(0, 2) == "88")
+                    if (dResponse.Length > 2 && dResponse.Substring(0, 2) == "88")
                     {
                         Intent intentUpdate = new Intent(this, typeof(VersionUpdateActivity));
                         intentUpdate.PutExtra("dURL", dResponse.Substring(3));
@@ -415,7 +415,7 @@ namespace JalreTor
                     {
                         progress.Dismiss();
 
-                        if (dResponse.Substring(0, 2) == "88")
+                        if (dResponse.Length > 2 && dResponse.Substring(0, 2) == "88")
                         {
                             Intent intentUpdate = new Intent(this, typeof(VersionUpdateActivity));
                             intentUpdate.PutExtra("dURL", dResponse.Substring(3));
