@@ -1,5 +1,6 @@
 using System.Linq;
 using Android.App;
+using RendaDorBank;
 using UglyToad.PdfPig;
 using Xunit;
 
@@ -71,7 +72,11 @@ namespace JalreTor.Tests
         public void Bills_ListsBillersAndItems_AsksForTheReference_ThenPays()
         {
             Activate();
-            Assert.Contains("1. DSTV", Do("tap btnPAYTax"));
+            var billers = Bank.State.Billers;
+            Bank.State.Billers = null;
+            Assert.Contains("toast: Call failed :", Do("tap btnPAYTax"));
+            Bank.State.Billers = billers;
+            Assert.Contains("1. DSTV", Do("back", "tap btnPAYTax"));
             Assert.Contains("2. Meter Maintenance Fee(2000)", Do("pick list 0"));
             Assert.Contains("txtAmount (EditText): \"0\"", Do("pick BillersList 2", "pick BillersList 1"));
             Assert.Contains("toast: Meter Number", Do("type txtAmount 3000", "tap btnProceed"));

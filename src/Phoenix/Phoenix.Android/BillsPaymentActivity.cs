@@ -146,6 +146,7 @@ namespace JalreTor
                 {
                     progress.Dismiss();
                     string dResponse = exp.Message.ToString();
+                    RunOnUiThread(() => Toast.MakeText(this, "Call failed :" + dResponse, ToastLength.Short).Show());
                 }
                 progress.Dismiss();
             }));
