@@ -413,8 +413,7 @@ namespace JalreTor
         public static string HashPassword(string password)
         {
             byte[] salt = RandomNumberGenerator.GetBytes(16);
-            byte[] hash = Rfc2898DeriveBytes.Pbkdf2(password, salt, 100000, HashAlgorithmName.SHA256, 32);
-            return "PBKDF2$" + Convert.ToBase64String(salt) + "$" + Convert.ToBase64String(hash);
+            return "PBKDF2$" + Convert.ToBase64String(salt) + "$" + Convert.ToBase64String(DerivePassword(password, salt));
         }
 
         public static bool PasswordMatches(string saved, string password)
@@ -424,9 +423,10 @@ namespace JalreTor
             {
                 return saved == password;
             }
-            byte[] hash = Rfc2898DeriveBytes.Pbkdf2(password, Convert.FromBase64String(parts[1]), 100000, HashAlgorithmName.SHA256, 32);
-            return CryptographicOperations.FixedTimeEquals(hash, Convert.FromBase64String(parts[2]));
+            return CryptographicOperations.FixedTimeEquals(DerivePassword(password, Convert.FromBase64String(parts[1])), Convert.FromBase64String(parts[2]));
         }
+
+        static byte[] DerivePassword(string password, byte[] salt) => Rfc2898DeriveBytes.Pbkdf2(password, salt, 100000, HashAlgorithmName.SHA256, 32);
         string AccessString = "";
 
         string documentID = "";
