@@ -262,11 +262,11 @@ namespace JalreTor
                 {
                     // Send Request
                     object oResponse = nMicroehub.mobile_bridge_banking_v2(
-                        "0",                                 // Block 2.1
-                        "<SERVICE_PASSWORD>",                // Block 2.2
-                        "0999",                              // Block 2.3
-                        AppVersion,                          // Block 2.4                    
-                        RequestMsg                           // Block 2.5
+                        "0",
+                        "<SERVICE_PASSWORD>",
+                        "0999",
+                        AppVersion,
+                        RequestMsg
                         );
 
                     dResponse = oResponse.ToString();
@@ -329,11 +329,11 @@ namespace JalreTor
                 // Request For Account No
                 // Send Request
                 object oResponse = nMicroehub.mobile_bridge_banking_v2(
-                    "0",                                 // Block 2.1
-                    "<SERVICE_PASSWORD>",                // Block 2.2
-                    "0999",                              // Block 2.3
-                    AppVersion,                          // Block 2.4                    
-                    RequestMsg                           // Block 2.5
+                    "0",
+                    "<SERVICE_PASSWORD>",
+                    "0999",
+                    AppVersion,
+                    RequestMsg
                 );
 
                 dResponse = oResponse.ToString();
@@ -400,11 +400,11 @@ namespace JalreTor
                   // Request For Account Names
                   // Send Request
                   object oResponse = nMicroehub.mobile_bridge_banking_v2(
-                      "0",                                 // Block 2.1
-                      "<SERVICE_PASSWORD>",                // Block 2.2
-                      "0999",                              // Block 2.3
-                      AppVersion,                          // Block 2.4                    
-                      RequestMsg                           // Block 2.5
+                      "0",
+                      "<SERVICE_PASSWORD>",
+                      "0999",
+                      AppVersion,
+                      RequestMsg
                   );
 
                   dResponse = oResponse.ToString();
@@ -466,11 +466,11 @@ namespace JalreTor
                   // Request For Debit Block
                   // Send Request
                   object oResponse = nMicroehub.mobile_bridge_banking_v2(
-                       "0",                                 // Block 2.1
-                       "<SERVICE_PASSWORD>",                // Block 2.2
-                       "0999",                              // Block 2.3
-                       AppVersion,                          // Block 2.4                    
-                       RequestMsg                           // Block 2.5
+                       "0",
+                       "<SERVICE_PASSWORD>",
+                       "0999",
+                       AppVersion,
+                       RequestMsg
                    );
 
                   dResponse = oResponse.ToString();
