@@ -34,9 +34,9 @@ namespace JalreTor
             base.OnCreate(savedInstanceState);
             Oficode = Intent.GetStringExtra("Oficode");
             GlobalVariables = Intent.GetStringExtra("GlobalVariables");
-            CoreUtils mycuteframe = new CoreUtils();
-            AppVersion = mycuteframe.GetDataIn("APPVERSION", GlobalVariables);
-            Title = "Get Dynamic QRCode-" + mycuteframe.GetDataIn("SOLUTIONNAME", GlobalVariables);
+            CoreUtils coreUtils = new CoreUtils();
+            AppVersion = coreUtils.GetDataIn("APPVERSION", GlobalVariables);
+            Title = "Get Dynamic QRCode-" + coreUtils.GetDataIn("SOLUTIONNAME", GlobalVariables);
             SetContentView(Resource.Layout.activity_displayqr);
             Button btnClose = FindViewById<Button>(Resource.Id.closeDQR1);
             btnClose.Click += closeButton_click;
@@ -209,9 +209,9 @@ namespace JalreTor
             base.OnCreate(savedInstanceState);
             Oficode = Intent.GetStringExtra("Oficode");
             GlobalVariables = Intent.GetStringExtra("GlobalVariables");
-            CoreUtils mycuteframe = new CoreUtils();
-            AppVersion = mycuteframe.GetDataIn("APPVERSION", GlobalVariables);
-            Title = "Display Static QRCode-" + mycuteframe.GetDataIn("SOLUTIONNAME", GlobalVariables);
+            CoreUtils coreUtils = new CoreUtils();
+            AppVersion = coreUtils.GetDataIn("APPVERSION", GlobalVariables);
+            Title = "Display Static QRCode-" + coreUtils.GetDataIn("SOLUTIONNAME", GlobalVariables);
 
             SetContentView(Resource.Layout.activity_displaystaticqr);
 
@@ -503,9 +503,9 @@ namespace JalreTor
             Oficode = Intent.GetStringExtra("Oficode");
             GlobalVariables = Intent.GetStringExtra("GlobalVariables");
 
-            CoreUtils mycuteframe = new CoreUtils();
-            AppVersion = mycuteframe.GetDataIn("APPVERSION", GlobalVariables);
-            Title = "Account Information -" + mycuteframe.GetDataIn("SOLUTIONNAME", GlobalVariables);
+            CoreUtils coreUtils = new CoreUtils();
+            AppVersion = coreUtils.GetDataIn("APPVERSION", GlobalVariables);
+            Title = "Account Information -" + coreUtils.GetDataIn("SOLUTIONNAME", GlobalVariables);
             SetContentView(Resource.Layout.activityaccountinfo);
 
             string XMLTable = Intent.GetStringExtra("XMLTable");
@@ -593,9 +593,9 @@ namespace JalreTor
             Oficode = Intent.GetStringExtra("Oficode");
             GlobalVariables = Intent.GetStringExtra("GlobalVariables");
 
-            CoreUtils mycuteframe = new CoreUtils();
-            AppVersion = mycuteframe.GetDataIn("APPVERSION", GlobalVariables);
-            Title = "ChangeUserID -" + mycuteframe.GetDataIn("SOLUTIONNAME", GlobalVariables);
+            CoreUtils coreUtils = new CoreUtils();
+            AppVersion = coreUtils.GetDataIn("APPVERSION", GlobalVariables);
+            Title = "ChangeUserID -" + coreUtils.GetDataIn("SOLUTIONNAME", GlobalVariables);
             SetContentView(Resource.Layout.activityChangeUserID);
 
             EditText eUserID = FindViewById<EditText>(Resource.Id.UserID);

@@ -24,9 +24,9 @@ namespace JalreTor
             Oficode = Intent.GetStringExtra("Oficode");
             GlobalVariables = Intent.GetStringExtra("GlobalVariables");
 
-            CoreUtils ccoreUtils = new CoreUtils();
-            AppVersion = ccoreUtils.GetDataIn("APPVERSION", GlobalVariables);
-            Title = "Airtime TopUp -" + ccoreUtils.GetDataIn("SOLUTIONNAME", GlobalVariables);
+            CoreUtils coreUtils = new CoreUtils();
+            AppVersion = coreUtils.GetDataIn("APPVERSION", GlobalVariables);
+            Title = "Airtime TopUp -" + coreUtils.GetDataIn("SOLUTIONNAME", GlobalVariables);
 
             Spinner rnetworkSpinner = FindViewById<Spinner>(Resource.Id.rnetworkSpinner);
             Spinner rmobiletypeSpinner = FindViewById<Spinner>(Resource.Id.rmobiletypeSpinner);

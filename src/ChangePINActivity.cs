@@ -22,9 +22,9 @@ namespace JalreTor
 			base.OnCreate(bundle);
 			Oficode = Intent.GetStringExtra("Oficode");
 			GlobalVariables = Intent.GetStringExtra("GlobalVariables");
-			CoreUtils CoreUtils = new CoreUtils();
-			AppVersion = CoreUtils.GetDataIn("APPVERSION", GlobalVariables);
-			Title = "Change PIN -" + CoreUtils.GetDataIn("SOLUTIONNAME", GlobalVariables);
+			CoreUtils coreUtils = new CoreUtils();
+			AppVersion = coreUtils.GetDataIn("APPVERSION", GlobalVariables);
+			Title = "Change PIN -" + coreUtils.GetDataIn("SOLUTIONNAME", GlobalVariables);
 			// Create your application here
 			SetContentView(Resource.Layout.changepin);
 			Button savePinChange = FindViewById<Button> (Resource.Id.btnSetupUserClose);

@@ -22,9 +22,9 @@ namespace JalreTor
             Oficode = Intent.GetStringExtra("Oficode");
             GlobalVariables = Intent.GetStringExtra("GlobalVariables");
             //Get AppVersion from GlobalVariables
-            CoreUtils CoreUtils = new CoreUtils();
-            AppVersion = CoreUtils.GetDataIn("APPVERSION", GlobalVariables);
-            base.Title = "ChangePassword -" + CoreUtils.GetDataIn("SOLUTIONNAME", GlobalVariables);
+            CoreUtils coreUtils = new CoreUtils();
+            AppVersion = coreUtils.GetDataIn("APPVERSION", GlobalVariables);
+            base.Title = "ChangePassword -" + coreUtils.GetDataIn("SOLUTIONNAME", GlobalVariables);
 
             SetContentView(Resource.Layout.change_password);
             EditText userid = FindViewById<EditText>(Resource.Id.tb_userid);

@@ -48,8 +48,8 @@ namespace JalreTor
             base.OnCreate(bundle);
             Oficode = Intent.GetStringExtra("Oficode");
             GlobalVariables = Intent.GetStringExtra("GlobalVariables");
-            CoreUtils L = new CoreUtils();
-            AppVersion = L.GetDataIn("APPVERSION", GlobalVariables);
+            CoreUtils coreUtils = new CoreUtils();
+            AppVersion = coreUtils.GetDataIn("APPVERSION", GlobalVariables);
 
             fa = this;
             SetContentView(Resource.Layout.fund_transfer_interbank);

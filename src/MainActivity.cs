@@ -36,10 +36,10 @@ namespace JalreTor
 
             Oficode = Intent.GetStringExtra("Oficode");
             GlobalVariables = Intent.GetStringExtra("GlobalVariables");
-            var varassist = new CoreUtils();
-            this.AppVersion = varassist.GetDataIn("APPVERSION", GlobalVariables);
+            var coreUtils = new CoreUtils();
+            this.AppVersion = coreUtils.GetDataIn("APPVERSION", GlobalVariables);
 
-            Title = varassist.GetDataIn("SOLUTIONNAME", GlobalVariables) + "(V" + AppVersion + ")04/12/2023:18:41"; 
+            Title = coreUtils.GetDataIn("SOLUTIONNAME", GlobalVariables) + "(V" + AppVersion + ")04/12/2023:18:41"; 
 
             SetContentView(Resource.Layout.login);
 

@@ -28,8 +28,7 @@ namespace JalreTor
 
             Oficode = Intent.GetStringExtra("Oficode");
             GlobalVariables = Intent.GetStringExtra("GlobalVariables");
-            CoreUtils utilclass = new CoreUtils();
-            AppVersion = utilclass.GetDataIn("APPVERSION", GlobalVariables);
+            AppVersion = utilClass.GetDataIn("APPVERSION", GlobalVariables);
 
             SetContentView(Resource.Layout.activity_nqrcheckout);
 

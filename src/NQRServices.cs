@@ -27,8 +27,8 @@ namespace JalreTor
             GlobalVariables = Intent.GetStringExtra("GlobalVariables");
 
             userID = Intent.GetStringExtra("UserID");
-            var varassist = new CoreUtils();
-            this.AppVersion = varassist.GetDataIn("APPVERSION",GlobalVariables);
+            var coreUtils = new CoreUtils();
+            this.AppVersion = coreUtils.GetDataIn("APPVERSION",GlobalVariables);
 
             SetContentView(Resource.Layout.NQRBanking);
 

@@ -34,8 +34,8 @@ namespace JalreTor
             base.OnCreate(savedInstanceState);
             Oficode = Intent.GetStringExtra("Oficode");
             GlobalVariables=Intent.GetStringExtra("GlobalVariables");
-            var varassist = new CoreUtils();
-            this.AppVersion = varassist.GetDataIn("APPVERSION", GlobalVariables);
+            var coreUtils = new CoreUtils();
+            this.AppVersion = coreUtils.GetDataIn("APPVERSION", GlobalVariables);
             SetContentView(Resource.Layout.qrcodetransfer);
 
             Button startbutt = FindViewById<Button>(Resource.Id.btnStart);

@@ -26,8 +26,8 @@ namespace JalreTor
 			base.OnCreate(bundle);
 			Oficode = Intent.GetStringExtra("Oficode");
 			GlobalVariables = Intent.GetStringExtra("GlobalVariables");
-			CoreUtils CoreUtils = new CoreUtils();
-			AppVersion = CoreUtils.GetDataIn("APPVERSION", GlobalVariables);
+			CoreUtils coreUtils = new CoreUtils();
+			AppVersion = coreUtils.GetDataIn("APPVERSION", GlobalVariables);
 
 
 			// Create your application here

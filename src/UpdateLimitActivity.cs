@@ -25,8 +25,8 @@ namespace JalreTor
             base.OnCreate(savedInstanceState);
             Oficode = Intent.GetStringExtra("Oficode");
             GlobalVariables = Intent.GetStringExtra("GlobalVariables");
-            CoreUtils CoreUtils = new CoreUtils();
-            AppVersion = CoreUtils.GetDataIn("APPVERSION", GlobalVariables);
+            CoreUtils coreUtils = new CoreUtils();
+            AppVersion = coreUtils.GetDataIn("APPVERSION", GlobalVariables);
 
             SetContentView(Resource.Layout.update_limit);
             Button btnSendLimitRequest = FindViewById<Button>(Resource.Id.btnSendLimitRequest);
