@@ -44,15 +44,15 @@ namespace JalreTor
             AlertDialog.Builder builder = new AlertDialog.Builder(this);
 
 
-            AlertDialog alert11 = builder.Create();
-            alert11.SetMessage("Enter Amount to Receive");
-            alert11.SetCancelable(false);
+            AlertDialog amountDialog = builder.Create();
+            amountDialog.SetMessage("Enter Amount to Receive");
+            amountDialog.SetCancelable(false);
 
             EditText myInput = new EditText(this);
             myInput.InputType = Android.Text.InputTypes.ClassNumber | Android.Text.InputTypes.NumberFlagDecimal;
-            alert11.SetView(myInput);
+            amountDialog.SetView(myInput);
 
-            alert11.SetButton("OK", (sender, args) =>
+            amountDialog.SetButton("OK", (sender, args) =>
             {
                 string amount = myInput.Text.ToString();
                 string SimSerial = "";
@@ -147,12 +147,12 @@ namespace JalreTor
 
                 return;
             });
-            alert11.SetButton2("Cancel", (s, args) =>
+            amountDialog.SetButton2("Cancel", (s, args) =>
             {
                 return;
             });
 
-            alert11.Show();
+            amountDialog.Show();
 
         }
 
@@ -367,7 +367,7 @@ namespace JalreTor
     [Activity(Label = "Version Update")]
     public class VersionUpdateActivity : Activity
     {
-        readonly string[] PermissionsGroupLocation =
+        readonly string[] RequiredPermissions =
                    {
                     Manifest.Permission.ReadPhoneState,
                     Manifest.Permission.CallPhone,
@@ -375,7 +375,7 @@ namespace JalreTor
                     Manifest.Permission.UseBiometric
                     };
 
-        const int RequestLocationId = 0;
+        const int RequestPermissionsId = 0;
 
         protected override async void OnCreate(Bundle bundle)
         {
@@ -440,7 +440,7 @@ namespace JalreTor
                 alert.SetMessage("The application need the permissions to continue");
                 alert.SetPositiveButton("Request Permissions", (senderAlert, args) =>
                 {
-                    RequestPermissions(PermissionsGroupLocation, RequestLocationId);
+                    RequestPermissions(RequiredPermissions, RequestPermissionsId);
                 });
 
                 alert.SetNegativeButton("Cancel", (senderAlert, args) =>
@@ -453,13 +453,13 @@ namespace JalreTor
 
                 return;
             }
-            RequestPermissions(PermissionsGroupLocation, RequestLocationId);
+            RequestPermissions(RequiredPermissions, RequestPermissionsId);
         }
 
         public override async void OnRequestPermissionsResult(
                    int requestCode, string[] permissions, [GeneratedEnum] Android.Content.PM.Permission[] grantResults)
         {
-            if (requestCode == RequestLocationId)
+            if (requestCode == RequestPermissionsId)
             {
                 if (grantResults[0] != Permission.Granted)
                 {
@@ -488,7 +488,7 @@ namespace JalreTor
 
 
 
-        private void ClolseInfo_Click(object sender, EventArgs e)
+        private void CloseInfo_Click(object sender, EventArgs e)
         {
             Finish();
         }
@@ -513,7 +513,7 @@ namespace JalreTor
             TableLayout tbAccountInfo = FindViewById<TableLayout>(Resource.Id.tbAccountInfo);
 
             Button btnClose = FindViewById<Button>(Resource.Id.btnClose);
-            btnClose.Click += ClolseInfo_Click;
+            btnClose.Click += CloseInfo_Click;
 
 
 
@@ -679,7 +679,7 @@ namespace JalreTor
     public class PINBiometricActivity : FragmentActivity
     {
 
-        readonly string[] PermissionsGroupLocation =
+        readonly string[] RequiredPermissions =
                    {
                     Manifest.Permission.ReadPhoneState,
                     Manifest.Permission.CallPhone,
@@ -687,7 +687,7 @@ namespace JalreTor
                     Manifest.Permission.UseBiometric
                     };
 
-        const int RequestLocationId = 0;
+        const int RequestPermissionsId = 0;
 
         protected override async void OnCreate(Bundle bundle)
         {
@@ -698,16 +698,16 @@ namespace JalreTor
 
             Intent retIntent = new Intent();
 
-            AlertDialog alert11 = new AlertDialog.Builder(this).Create();
-            alert11.SetMessage("Enter PIN");
-            alert11.SetCancelable(false);
+            AlertDialog pinDialog = new AlertDialog.Builder(this).Create();
+            pinDialog.SetMessage("Enter PIN");
+            pinDialog.SetCancelable(false);
 
             EditText myInput = new EditText(this);
             myInput.InputType = Android.Text.InputTypes.ClassNumber | Android.Text.InputTypes.NumberVariationPassword;
 
-            alert11.SetView(myInput);
+            pinDialog.SetView(myInput);
 
-            alert11.SetButton("OK", (o, args) =>
+            pinDialog.SetButton("OK", (o, args) =>
             {
                 retIntent.PutExtra("LOGINOPTION", "PIN");
                 retIntent.PutExtra("LOGINPIN", myInput.Text);
@@ -715,7 +715,7 @@ namespace JalreTor
                 SetResult(Result.Ok, retIntent);
                 Finish();
             });
-            alert11.SetButton2("Cancel", (o, args) =>
+            pinDialog.SetButton2("Cancel", (o, args) =>
             {
                 retIntent.PutExtra("LOGINOPTION", "PIN");
                 retIntent.PutExtra("LOGINPIN", "");
@@ -723,7 +723,7 @@ namespace JalreTor
                 SetResult(Result.Ok, retIntent);
                 Finish();
             });
-            alert11.Show();
+            pinDialog.Show();
 
 
             AndroidX.Core.Hardware.Fingerprint.FingerprintManagerCompat fingerprintManager =
@@ -799,7 +799,7 @@ namespace JalreTor
                 alert.SetMessage("The application need the permissions to continue");
                 alert.SetPositiveButton("Request Permissions", (senderAlert, args) =>
                 {
-                    RequestPermissions(PermissionsGroupLocation, RequestLocationId);
+                    RequestPermissions(RequiredPermissions, RequestPermissionsId);
                 });
 
                 alert.SetNegativeButton("Cancel", (senderAlert, args) =>
@@ -812,14 +812,14 @@ namespace JalreTor
 
                 return;
             }
-            RequestPermissions(PermissionsGroupLocation, RequestLocationId);
+            RequestPermissions(RequiredPermissions, RequestPermissionsId);
         }
 
 
         public override async void OnRequestPermissionsResult(
                    int requestCode, string[] permissions, [GeneratedEnum] Android.Content.PM.Permission[] grantResults)
         {
-            if (requestCode == RequestLocationId)
+            if (requestCode == RequestPermissionsId)
             {
                 if (grantResults[0] != Permission.Granted)
                 {

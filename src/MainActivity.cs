@@ -113,12 +113,12 @@ namespace JalreTor
             }
             ISharedPreferences savvar;
             const string PrefName = "CBSecFile1";
-            string srec = "";
+            string savedUserID = "";
             savvar = GetSharedPreferences(PrefName, FileCreationMode.Private);
-            srec = savvar.GetString("UserID", "");
-            string srec1 = savvar.GetString("Passwrd", "");
+            savedUserID = savvar.GetString("UserID", "");
+            string savedPassword = savvar.GetString("Passwrd", "");
 
-            if ((srec != (useredittext.Text)) || !CoreUtils.PasswordMatches(srec1, Pass.Text))
+            if ((savedUserID != (useredittext.Text)) || !CoreUtils.PasswordMatches(savedPassword, Pass.Text))
             {
                 Android.Widget.Toast.MakeText(this, "Invalid User ID or Password", ToastLength.Short).Show();
                 return;
@@ -157,7 +157,7 @@ namespace JalreTor
         async Task GetPermissionsAsync()
         {
 
-            const int RequestLocationId = 0;
+            const int RequestPermissionsId = 0;
 
             if (CheckSelfPermission(Manifest.Permission.ReadPhoneState) != Permission.Granted)
             {
@@ -168,7 +168,7 @@ namespace JalreTor
                     alert.SetTitle("Permissions Needed");
                     alert.SetMessage("The application need the permissions to continue");
                     alert.SetPositiveButton("Request Permissions", (senderAlert, args) => {
-                        RequestPermissions(PermissionsGroupLocation, RequestLocationId);
+                        RequestPermissions(RequiredPermissions, RequestPermissionsId);
                     });
 
 
@@ -184,16 +184,16 @@ namespace JalreTor
                 }
 
                 //Finally request permissions with the list of permissions and Id
-                RequestPermissions(PermissionsGroupLocation, RequestLocationId);
+                RequestPermissions(RequiredPermissions, RequestPermissionsId);
             }
         }
 
         public async override void OnRequestPermissionsResult(int requestCode,
             string[] permissions, [GeneratedEnum] Permission[] grantResults)
         {
-            const int RequestLocationId = 0;
+            const int RequestPermissionsId = 0;
 
-            if (requestCode == RequestLocationId)
+            if (requestCode == RequestPermissionsId)
             {
                 if ((int)grantResults[0] == (int)Permission.Granted)
                 {
@@ -209,7 +209,7 @@ namespace JalreTor
                 }
             }
         }
-           private readonly string[] PermissionsGroupLocation =
+           private readonly string[] RequiredPermissions =
         {
                 Android.Manifest.Permission.ReadPhoneState,
                 Android.Manifest.Permission.CallPhone,

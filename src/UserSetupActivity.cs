@@ -17,9 +17,9 @@ namespace JalreTor
         private string Oficode = "";
         private string GlobalVariables = "";
         private string AppVersion = "";
-        readonly string[] PermissionsGroupLocation = { Android.Manifest.Permission.ReadPhoneState, Android.Manifest.Permission.CallPhone, Android.Manifest.Permission.Internet };
+        readonly string[] RequiredPermissions = { Android.Manifest.Permission.ReadPhoneState, Android.Manifest.Permission.CallPhone, Android.Manifest.Permission.Internet };
 
-        private const int RequestLocationId = 0;
+        private const int RequestPermissionsId = 0;
 
         protected override async void OnCreate(Bundle bundle)
         {
@@ -387,7 +387,7 @@ namespace JalreTor
 
                 alert.SetPositiveButton("Request Permissions", (senderAlert, args) =>
                 {
-                    RequestPermissions(PermissionsGroupLocation, RequestLocationId);
+                    RequestPermissions(RequiredPermissions, RequestPermissionsId);
                 });
 
                 alert.SetNegativeButton("Cancel", (senderAlert, args) =>
@@ -400,12 +400,12 @@ namespace JalreTor
 
                 return;
             }
-            RequestPermissions(PermissionsGroupLocation, RequestLocationId);
+            RequestPermissions(RequiredPermissions, RequestPermissionsId);
         }
 
         public override async void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Android.Content.PM.Permission[] grantResults)
         {
-            if (requestCode == RequestLocationId)
+            if (requestCode == RequestPermissionsId)
             {
 
                 if (grantResults.Length > 0 && (grantResults[0] != Android.Content.PM.Permission.Granted))

@@ -24,14 +24,14 @@ namespace JalreTor
         string appVersion = "006";
         string GlobalVariables = "";
         CoreUtils coreUtils = new CoreUtils();
-        readonly string[] PermissionsGroupLocation =
+        readonly string[] RequiredPermissions =
         {
             Android.Manifest.Permission.CallPhone,
             Android.Manifest.Permission.Internet,
             Android.Manifest.Permission.ReadPhoneState,
             Android.Manifest.Permission.CaptureAudioOutput
         };
-        const int RequestLocationId = 1;
+        const int RequestPermissionsId = 1;
 
         protected async override void OnCreate(Bundle bundle)
         {
@@ -210,7 +210,7 @@ namespace JalreTor
 
                 alert.SetPositiveButton("Request Permissions", (senderAlert, args) =>
                 {
-                    RequestPermissions(PermissionsGroupLocation, RequestLocationId);
+                    RequestPermissions(RequiredPermissions, RequestPermissionsId);
                 });
 
                 alert.SetNegativeButton("Cancel", (senderAlert, args) =>
@@ -224,7 +224,7 @@ namespace JalreTor
                 return;
             }
 
-            RequestPermissions(PermissionsGroupLocation, RequestLocationId);
+            RequestPermissions(RequiredPermissions, RequestPermissionsId);
 
         }
 
@@ -245,7 +245,7 @@ namespace JalreTor
                         }
                         break;
                     }
-                case 1:
+                case RequestPermissionsId:
                     {
                         if (grantResults[0] != Permission.Granted)
                         {
