@@ -31,11 +31,11 @@ namespace JalreTor
             Spinner rnetworkSpinner = FindViewById<Spinner>(Resource.Id.rnetworkSpinner);
             Spinner rmobiletypeSpinner = FindViewById<Spinner>(Resource.Id.rmobiletypeSpinner);
 
-            string[] transportModes1 = { "MTN", "GLO", "AIRTEL", "9MOBILE", "VISA" };
-            string[] transportModes2 = { "PREPAID", "POSTPAID" };
+            string[] networks = { "MTN", "GLO", "AIRTEL", "9MOBILE", "VISA" };
+            string[] mobileTypes = { "PREPAID", "POSTPAID" };
 
-            ArrayAdapter<string> adapter1 = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleSpinnerItem, transportModes1);
-            ArrayAdapter<string> adapter2 = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleSpinnerItem, transportModes2);
+            ArrayAdapter<string> adapter1 = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleSpinnerItem, networks);
+            ArrayAdapter<string> adapter2 = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleSpinnerItem, mobileTypes);
             rnetworkSpinner.Adapter = adapter1;
             rmobiletypeSpinner.Adapter = adapter2;
 
@@ -154,13 +154,13 @@ namespace JalreTor
             EditText ramount = FindViewById<EditText>(Resource.Id.ramount);
             Spinner rnetworkSpinner = FindViewById<Spinner>(Resource.Id.rnetworkSpinner);
             Spinner rmobiletypeSpinner = FindViewById<Spinner>(Resource.Id.rmobiletypeSpinner);
-            string selectedtypeCurrency1 = rnetworkSpinner.SelectedItem.ToString();
-            string selectedtypeCurrency2 = rmobiletypeSpinner.SelectedItem.ToString();
+            string selectedNetwork = rnetworkSpinner.SelectedItem.ToString();
+            string selectedMobileType = rmobiletypeSpinner.SelectedItem.ToString();
             
             ProgressDialog progress = ProgressDialog.Show(this, "Please wait...", "Contacting Host...", false);
             progress.SetProgressStyle(ProgressDialogStyle.Spinner);
             progress.Show();
-            string nnrrattive = "Mobile Topup";
+            string narrative = "Mobile Topup";
             string theRequestMsg = DateTime.Now.ToString("yyMMddHHmmss") + "T5"
                     + "DEVID" + lDeviceId.Length.ToString("00") + lDeviceId
                     + "LOGINOPTION" + loginOption.Length.ToString("00") + loginOption
@@ -170,14 +170,14 @@ namespace JalreTor
                     + "ACCTTYPE" + acctType.Length.ToString("00") + acctType                        
                     + "SECPARM" + lpin.Length.ToString("00") + lpin
                     + "TRAAMT" + ramount.Text.Length.ToString("00") + ramount.Text
-                    + "TRAREM" + nnrrattive.Length.ToString("00") + nnrrattive                      
+                    + "TRAREM" + narrative.Length.ToString("00") + narrative                      
                     + "RMOBILE" + rmobile.Text.Length.ToString("00") + rmobile.Text                      
                     + "RAMOUNT" + ramount.Text.Length.ToString("00") + ramount.Text                    
-                    + "RNETWORK" + selectedtypeCurrency1.Length.ToString("00") + selectedtypeCurrency1
+                    + "RNETWORK" + selectedNetwork.Length.ToString("00") + selectedNetwork
                     + "VTUMOBILE" + rmobile.Text.Length.ToString("00") + rmobile.Text
-                    + "VTUPRVD" + selectedtypeCurrency1.Length.ToString("00") + selectedtypeCurrency1
+                    + "VTUPRVD" + selectedNetwork.Length.ToString("00") + selectedNetwork
                     + "CHANNEL01" + "1"
-                    + "VTUMODE" + selectedtypeCurrency2.Length.ToString("00") + selectedtypeCurrency2
+                    + "VTUMODE" + selectedMobileType.Length.ToString("00") + selectedMobileType
                     + "SERVICECHANNEL06" + "MOBILE"
                     + "BENEFLAG01" + "N";
 

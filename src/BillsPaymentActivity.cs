@@ -236,13 +236,13 @@ namespace JalreTor
             var pitemID = PaymentIDs[selIndex];
             var pitemAmount = Convert.ToString(Convert.ToDecimal(Convert.ToDecimal(PaymentAmounts[selIndex])));
 
-            RadioButton accttype = FindViewById<RadioButton>(Resource.Id.rbSavings);
-            RadioButton acttype = FindViewById<RadioButton>(Resource.Id.rbCurrent);
-            EditText Prmnt = FindViewById<EditText>(Resource.Id.txtAmount);
+            RadioButton savings = FindViewById<RadioButton>(Resource.Id.rbSavings);
+            RadioButton current = FindViewById<RadioButton>(Resource.Id.rbCurrent);
+            EditText paymentAmount = FindViewById<EditText>(Resource.Id.txtAmount);
 
             string cde = ServiceProvider + pitemID;
             string acctType;
-            if (accttype.Checked == true)
+            if (savings.Checked == true)
             {
                 acctType = "Savings";
             }
@@ -264,7 +264,7 @@ namespace JalreTor
                 DateTime.Now.ToString("yyMMddHHmmss") + "T3DEVID" + devSerial.Length.ToString("00") + devSerial + "LOGINOPTION" + loginOption.Length.ToString("00") + loginOption + "OFICODE" + Oficode.Length.ToString("00") + Oficode + "SIMID" + SimSerial.Length.ToString("00") + SimSerial +
             "USERID" + Intent.GetStringExtra("UserID").Length.ToString("00") + Intent.GetStringExtra("UserID") +"ACCTTYPE" + acctType.Length.ToString("00") + acctType +
             "SECPARM" + lpin.Length.ToString("00") + lpin + "TRAREM" + remark.Length.ToString("00") + remark + "BILLERNAME" + ServiceProvider.Length.ToString("00") + ServiceProvider + "CARDNO" + txtMeterNo.Text.Length.ToString("00") + txtMeterNo.Text +
-            "SERVICECODE" + cde.Length.ToString("00") + cde + "TRAAMT" + Prmnt.Text.Length.ToString("00") + Prmnt.Text + "CHANNEL011SERVICECHANNEL06MOBILEBENEFLAG01N";
+            "SERVICECODE" + cde.Length.ToString("00") + cde + "TRAAMT" + paymentAmount.Text.Length.ToString("00") + paymentAmount.Text + "CHANNEL011SERVICECHANNEL06MOBILEBENEFLAG01N";
 
             Thread thread = new Thread(new ThreadStart(() =>
             {
@@ -416,11 +416,11 @@ namespace JalreTor
         }
         public string GetDeviceId(ref string SimSerial)
         {
-            string dResponse;
+            string deviceId;
             if (Android.OS.Build.VERSION.SdkInt > Android.OS.BuildVersionCodes.P)
             {
-                dResponse = Android.Provider.Settings.Secure.GetString(Application.Context.ContentResolver, Android.Provider.Settings.Secure.AndroidId);
-                SimSerial = dResponse;
+                deviceId = Android.Provider.Settings.Secure.GetString(Application.Context.ContentResolver, Android.Provider.Settings.Secure.AndroidId);
+                SimSerial = deviceId;
             }
             else
             {
@@ -428,16 +428,16 @@ namespace JalreTor
 
                 if (CheckSelfPermission(Android.Manifest.Permission.ReadPhoneState) == Android.Content.PM.Permission.Granted && manager.Imei != null)
                 {
-                    dResponse = manager.Imei;
+                    deviceId = manager.Imei;
                     SimSerial = manager.SimSerialNumber ?? "";
                 }
                 else
                 {
-                    dResponse = Android.Provider.Settings.Secure.GetString(Application.Context.ContentResolver, Android.Provider.Settings.Secure.AndroidId);
-                    SimSerial = dResponse;
+                    deviceId = Android.Provider.Settings.Secure.GetString(Application.Context.ContentResolver, Android.Provider.Settings.Secure.AndroidId);
+                    SimSerial = deviceId;
                 }
             }
-            return dResponse;
+            return deviceId;
         }
 
     }

@@ -126,17 +126,17 @@ namespace JalreTor
         {
             int selIndex = e.Position;
             if (SelectedCategory == "") { return; }
-            EditText medDescAcct = FindViewById<EditText>(Resource.Id.edAccountNo);
+            EditText accountNo = FindViewById<EditText>(Resource.Id.edAccountNo);
 
             if (SelectedCategory == "0")
             {
                 if (selIndex <= 0) { return; }
-                medDescAcct.Text = AccountNumberArray[selIndex];
+                accountNo.Text = AccountNumberArray[selIndex];
                 SelectedBankCode = AccountBankArray[selIndex];
             }
             else
             {
-                medDescAcct.Text = "";
+                accountNo.Text = "";
                 SelectedBankCode = BankCodesArray[selIndex];
             }
         }
@@ -301,14 +301,14 @@ namespace JalreTor
                "USERID" + Intent.GetStringExtra("UserID").Length.ToString("00") + Intent.GetStringExtra("UserID") +
               "CHANNEL011";
             
-            eMobileHub.n_microehub_cloud_mobile_bridge OctopusAPIClass = new eMobileHub.n_microehub_cloud_mobile_bridge();
+            eMobileHub.n_microehub_cloud_mobile_bridge service = new eMobileHub.n_microehub_cloud_mobile_bridge();
             
             var results = "";
             if (category == "0")
             {
                 try
                 {
-					results = OctopusAPIClass.mobile_bridge_banking_v2("0", "YOUR_SERVICE_PASSWORD", "0999", AppVersion, onCommand);                    
+					results = service.mobile_bridge_banking_v2("0", "YOUR_SERVICE_PASSWORD", "0999", AppVersion, onCommand);                    
                     dResponse = results.ToString().Substring(3);	//We're removing the 00 Response Y to Nothing                    
 
                     RunOnUiThread(() =>
@@ -398,7 +398,7 @@ namespace JalreTor
             {
                 try
                 {
-                    results = OctopusAPIClass.get_institutions("0999", "YOUR_SERVICE_PASSWORD", category);
+                    results = service.get_institutions("0999", "YOUR_SERVICE_PASSWORD", category);
                     dResponse = results.ToString().Substring(3);	//We're removing the 00 Response Y to Nothing
 
                     RunOnUiThread(() =>

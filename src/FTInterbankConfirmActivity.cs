@@ -126,7 +126,7 @@ namespace JalreTor
             string benefFlag = Intent.GetStringExtra("BeneFlag");
 
             string trRemarks = "";
-            string sAcctNmae = accountNo + "#" + accountName;
+            string sAcctName = accountNo + "#" + accountName;
             if (!string.IsNullOrWhiteSpace(Intent.GetStringExtra("TransferRemarks")))
             {
                 trRemarks = Intent.GetStringExtra("TransferRemarks");
@@ -154,13 +154,13 @@ namespace JalreTor
                             "DACCTYPE" + destAcctTyp.Length.ToString("00") + destAcctTyp +
                             "CHANNEL011SERVICECHANNEL06MOBILEBENEFLAG" + benefFlag.Length.ToString("00") + benefFlag +
                             "BENEBANKNAME" + bankName.Length.ToString("00") + bankName +
-                            "SACCTNAME" + sAcctNmae.Length.ToString("00") + sAcctNmae;
+                            "SACCTNAME" + sAcctName.Length.ToString("00") + sAcctName;
 
-            ThreadStart threadBalance = delegate
+            ThreadStart threadTransfer = delegate
             {
-                GatewayToMFB.GatewayToMFB gatewayToGlobus = new GatewayToMFB.GatewayToMFB();
+                GatewayToMFB.GatewayToMFB gatewayToMFB = new GatewayToMFB.GatewayToMFB();
 
-                gatewayToGlobus.Timeout = 120000;
+                gatewayToMFB.Timeout = 120000;
 
                 string response_code = "";
                 string response_desc = "";
@@ -169,7 +169,7 @@ namespace JalreTor
 
                 try
                 {
-                    var response = gatewayToGlobus.Channels_RequestService("CHANNELS_FUND_TRANSFER", AppVersion, Oficode, "0999", "SERVICE_PASSWORD", theRequestMsg,
+                    var response = gatewayToMFB.Channels_RequestService("CHANNELS_FUND_TRANSFER", AppVersion, Oficode, "0999", "SERVICE_PASSWORD", theRequestMsg,
                                                                                 ref response_code, ref response_desc);
                     dResponse = response.ToString();
                 }
@@ -187,9 +187,9 @@ namespace JalreTor
 
                     if (response_code == "88")
                     {
-                        Intent goto_pukverify = new Intent(this, typeof(VersionUpdateActivity));
-                        goto_pukverify.PutExtra("dURL", dResponse);
-                        StartActivity(goto_pukverify);
+                        Intent versionUpdateIntent = new Intent(this, typeof(VersionUpdateActivity));
+                        versionUpdateIntent.PutExtra("dURL", dResponse);
+                        StartActivity(versionUpdateIntent);
                     }
 
                     else if (response_code == "00")
@@ -236,7 +236,7 @@ namespace JalreTor
 
                 });
             };
-            new Thread(threadBalance).Start();
+            new Thread(threadTransfer).Start();
         }
 
         void btnAbortTransferClicked(object sender, EventArgs e)

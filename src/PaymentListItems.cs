@@ -136,11 +136,11 @@ namespace JalreTor
 
         public string GetDeviceId(ref string SimSerial)
         {
-            string dResponse;
+            string deviceId;
             if (Android.OS.Build.VERSION.SdkInt > Android.OS.BuildVersionCodes.P)
             {
-                dResponse = Android.Provider.Settings.Secure.GetString(Application.Context.ContentResolver, Android.Provider.Settings.Secure.AndroidId);
-                SimSerial = dResponse;
+                deviceId = Android.Provider.Settings.Secure.GetString(Application.Context.ContentResolver, Android.Provider.Settings.Secure.AndroidId);
+                SimSerial = deviceId;
             }
             else
             {
@@ -148,16 +148,16 @@ namespace JalreTor
 
                 if (CheckSelfPermission(Android.Manifest.Permission.ReadPhoneState) == Android.Content.PM.Permission.Granted && manager.Imei != null)
                 {
-                    dResponse = manager.Imei;
+                    deviceId = manager.Imei;
                     SimSerial = manager.SimSerialNumber ?? "";
                 }
                 else
                 {
-                    dResponse = Android.Provider.Settings.Secure.GetString(Application.Context.ContentResolver, Android.Provider.Settings.Secure.AndroidId);
-                    SimSerial = dResponse;
+                    deviceId = Android.Provider.Settings.Secure.GetString(Application.Context.ContentResolver, Android.Provider.Settings.Secure.AndroidId);
+                    SimSerial = deviceId;
                 }
             }
-            return dResponse;
+            return deviceId;
         }
     }
 }

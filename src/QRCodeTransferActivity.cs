@@ -23,7 +23,7 @@ namespace JalreTor
 
         string AccessString = "";
 
-        string documentID = "";
+        string nqrCode = "";
 
         private string Oficode;
         private string GlobalVariables = "";
@@ -82,8 +82,8 @@ namespace JalreTor
             {
                 return;
             }
-            documentID = result.Text;
-            if (string.IsNullOrWhiteSpace(documentID))
+            nqrCode = result.Text;
+            if (string.IsNullOrWhiteSpace(nqrCode))
             {
                 ShowMessage("Invalid NQR Image");
                 return;
@@ -94,7 +94,7 @@ namespace JalreTor
             Models.Emvco emvcoData = new Models.Emvco();
             try
             {
-                iResult = DecodeEmvco(documentID, ref retdesc,ref emvcoData);
+                iResult = DecodeEmvco(nqrCode, ref retdesc,ref emvcoData);
             }
             catch (Exception e)
             {
@@ -201,7 +201,7 @@ namespace JalreTor
                 Nextactivity.PutExtra("Sub_mch_no", merchantDetailsResponse.Sub_mch_no);
                 Nextactivity.PutExtra("Mch_no", merchantDetailsResponse.Mch_no);
                 Nextactivity.PutExtra("Oficode", Oficode);
-                Nextactivity.PutExtra("NQREmvCode", documentID);
+                Nextactivity.PutExtra("NQREmvCode", nqrCode);
                 Nextactivity.PutExtra("GlobalVariables", GlobalVariables);
                 StartActivity(Nextactivity);
                 }
@@ -218,10 +218,10 @@ namespace JalreTor
         }
 
 
-        void ShowMessage(string documentID)
+        void ShowMessage(string msgOut)
         {
             var alert = new AlertDialog.Builder(this).Create();
-            alert.SetMessage(documentID);
+            alert.SetMessage(msgOut);
             alert.SetCancelable(false);
             alert.SetButton("OK", (o, args) => { return; });
             alert.Show();

@@ -44,10 +44,10 @@ namespace JalreTor
 
 			save.Click += btnSaveUserClick;
 			Button setupClose = FindViewById<Button>(Resource.Id.btnSetupUserClose2);
-			setupClose.Click += btnCloseUserSetup2_click;		
+			setupClose.Click += btnCloseActivationRequest_click;		
 		}
 
-		void btnCloseUserSetup2_click(object sender, EventArgs e)
+		void btnCloseActivationRequest_click(object sender, EventArgs e)
 		{
 			Finish();//close activity
 		}
@@ -77,7 +77,7 @@ namespace JalreTor
 				alert.SetCancelable(false);
 				alert.SetButton("OK", (o, args) =>
 				{
-					SendDeviceActivationRequest2();
+					SendDeviceActivationRequest();
 				});
 				alert.SetButton2("Cancel", (o, args) =>
 				{
@@ -122,7 +122,7 @@ namespace JalreTor
 		}
 
 
-		private void SendDeviceActivationRequest2()
+		private void SendDeviceActivationRequest()
 		{
 			var progress = new ProgressDialog(this);
 			progress.SetMessage("Contacting Host please wait.");

@@ -122,10 +122,10 @@ namespace JalreTor
             new Thread(new ThreadStart(delegate
             {
                 string dResponse;
-                eMobileHub.n_microehub_cloud_mobile_bridge weXpay = new eMobileHub.n_microehub_cloud_mobile_bridge();
+                eMobileHub.n_microehub_cloud_mobile_bridge service = new eMobileHub.n_microehub_cloud_mobile_bridge();
                 try
                 {
-                    string RetData = weXpay.mobile_bridge_banking_v2("0", "YOUR_SERVICE_PASSWORD", "0999", AppVersion, RequestMsg);
+                    string RetData = service.mobile_bridge_banking_v2("0", "YOUR_SERVICE_PASSWORD", "0999", AppVersion, RequestMsg);
                     dResponse = RetData.ToString();
                 }
                 catch (Exception ex)

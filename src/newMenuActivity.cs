@@ -184,18 +184,18 @@ namespace JalreTor
             {
                 return;
             }
-            string returnedData = data.GetStringExtra("LOGINOPTION");
-            string returnedData2 = data.GetStringExtra("LOGINPIN");
-            string returnedData3 = data.GetStringExtra("LOGINVALIDITY");
+            string loginOption = data.GetStringExtra("LOGINOPTION");
+            string loginPIN = data.GetStringExtra("LOGINPIN");
+            string loginValidity = data.GetStringExtra("LOGINVALIDITY");
             switch(requestCode){
                 case 0:
-                    RequestBalance(returnedData, returnedData3, returnedData2, AccountType);
+                    RequestBalance(loginOption, loginValidity, loginPIN, AccountType);
                     break;
                 case 1:
-                    Request5Transactions(returnedData, returnedData3, returnedData2, AccountType);
+                    Request5Transactions(loginOption, loginValidity, loginPIN, AccountType);
                     break;
                 case 7:
-                    RequestAccountInformation(returnedData, returnedData3, returnedData2, AccountType);
+                    RequestAccountInformation(loginOption, loginValidity, loginPIN, AccountType);
                     break;
             }
         }
