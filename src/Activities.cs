@@ -160,7 +160,7 @@ namespace JalreTor
         {
             string deviceId;
 
-            if ((int)Build.VERSION.SdkInt > 28)
+            if (Build.VERSION.SdkInt > BuildVersionCodes.P)
             {
                 deviceId = Android.Provider.Settings.Secure.GetString(Android.App.Application.Context.ContentResolver, Android.Provider.Settings.Secure.AndroidId);
                 SimSerial = deviceId;
@@ -262,7 +262,7 @@ namespace JalreTor
         {
             string deviceId;
 
-            if ((int)Build.VERSION.SdkInt > 28)
+            if (Build.VERSION.SdkInt > BuildVersionCodes.P)
             {
                 deviceId = Android.Provider.Settings.Secure.GetString(Android.App.Application.Context.ContentResolver, Android.Provider.Settings.Secure.AndroidId);
                 SimSerial = deviceId;
@@ -418,7 +418,7 @@ namespace JalreTor
 
         async Task TryToGetPermissions()
         {
-            if ((int)Build.VERSION.SdkInt >= 23)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 await GetPermissionsAsync();
                 return;
@@ -427,7 +427,7 @@ namespace JalreTor
 
         async Task GetPermissionsAsync()
         {
-            if ((int)CheckSelfPermission(Manifest.Permission.ReadPhoneState) == (int)Permission.Granted)
+            if (CheckSelfPermission(Manifest.Permission.ReadPhoneState) == Permission.Granted)
             {
                 return;
             }
@@ -736,7 +736,7 @@ namespace JalreTor
                     if (fingerprintManager.HasEnrolledFingerprints)
                     {
 
-                        if ((int)AndroidX.Core.Content.ContextCompat.CheckSelfPermission(this, Manifest.Permission.UseFingerprint) == (int)Permission.Granted)
+                        if (AndroidX.Core.Content.ContextCompat.CheckSelfPermission(this, Manifest.Permission.UseFingerprint) == Permission.Granted)
                         {
                             CrossFingerprint.SetCurrentActivityResolver(() => this);
                             var fingerprint = new Plugin.Fingerprint.FingerprintImplementation();
@@ -777,7 +777,7 @@ namespace JalreTor
 
         async Task TryToGetPermissions()
         {
-            if ((int)Build.VERSION.SdkInt >= (int)Android.OS.BuildVersionCodes.M)
+            if (Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.M)
             {
                 await GetPermissionsAsync();
                 return;
@@ -786,7 +786,7 @@ namespace JalreTor
 
         async Task GetPermissionsAsync()
         {
-            if ((int)CheckSelfPermission(Manifest.Permission.ReadPhoneState) == (int)Permission.Granted)
+            if (CheckSelfPermission(Manifest.Permission.ReadPhoneState) == Permission.Granted)
             {
                 return;
             }

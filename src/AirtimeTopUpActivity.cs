@@ -118,15 +118,14 @@ namespace JalreTor
 
         public string GetDeviceId(ref string SimSerial)
         {
-            string TELEPHONY_SERVICE = "phone";
             string MyAndroidId;
-            if ((int)Build.VERSION.SdkInt > 28)
+            if (Build.VERSION.SdkInt > BuildVersionCodes.P)
             {
                 MyAndroidId = Settings.Secure.GetString(Android.App.Application.Context.ContentResolver, Settings.Secure.AndroidId);
                 SimSerial = MyAndroidId;
                 return MyAndroidId;
             }
-            TelephonyManager tMgr = (TelephonyManager)GetSystemService(TELEPHONY_SERVICE);
+            TelephonyManager tMgr = (TelephonyManager)GetSystemService(TelephonyService);
             if (CheckSelfPermission(Android.Manifest.Permission.ReadPhoneState) == Android.Content.PM.Permission.Granted && tMgr.Imei != null)
             {
                 MyAndroidId = tMgr.Imei;

@@ -234,7 +234,7 @@ namespace JalreTor
             Spinner payments = FindViewById<Spinner>(Resource.Id.BillersList);
             var selIndex = payments.SelectedItemId;
             var pitemID = PaymentIDs[selIndex];
-            var pitemAmount = Convert.ToString(Convert.ToDecimal(Convert.ToDecimal(PaymentAmounts[selIndex])));
+            var pitemAmount = Convert.ToString(Convert.ToDecimal(PaymentAmounts[selIndex]));
 
             RadioButton savings = FindViewById<RadioButton>(Resource.Id.rbSavings);
             RadioButton current = FindViewById<RadioButton>(Resource.Id.rbCurrent);

@@ -78,10 +78,8 @@ namespace JalreTor
 		public string GetDeviceId(ref string SimSerial)
 		{
 			string MobileID;
-			int AndroidVersion;
-			AndroidVersion = (int)Android.OS.Build.VERSION.SdkInt;
 
-			if (AndroidVersion > 28)
+			if (Build.VERSION.SdkInt > BuildVersionCodes.P)
 			{
 				//version higher than API 28 (Google Pixels serials are evaluated to null thats why android id is used)
 				MobileID = Android.Provider.Settings.Secure.GetString(Android.App.Application.Context.ContentResolver, Android.Provider.Settings.Secure.AndroidId);

@@ -200,7 +200,7 @@ namespace JalreTor
                             popupDialog.SetContentView(Resource.Layout.popup_theme_receipt);
                             popupDialog.Window.SetSoftInputMode(SoftInput.AdjustResize);
                             popupDialog.Show();
-                            popupDialog.Window.SetLayout(-1, -2);
+                            popupDialog.Window.SetLayout(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
                             popupDialog.Window.SetBackgroundDrawableResource(Android.Resource.Color.Transparent);
                         }
                         catch (Exception e)
@@ -310,7 +310,7 @@ namespace JalreTor
         public string GetDeviceId(ref string SimSerial)
         {
             string myDeviceId;
-            if ((int)Build.VERSION.SdkInt > 28)
+            if (Build.VERSION.SdkInt > BuildVersionCodes.P)
             {
                 myDeviceId = Settings.Secure.GetString(global::Android.App.Application.Context.ContentResolver, Settings.Secure.AndroidId);
                 SimSerial = myDeviceId;

@@ -151,7 +151,7 @@ namespace JalreTor
                             popupDialog.SetContentView(Resource.Layout.activity_receiptDialog);
                             popupDialog.Window.SetSoftInputMode(SoftInput.AdjustResize);
                             popupDialog.Show();
-                            popupDialog.Window.SetLayout(-1, -2);
+                            popupDialog.Window.SetLayout(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
                             popupDialog.Window.SetBackgroundDrawableResource(Android.Resource.Color.Transparent);
 
                         }
@@ -254,7 +254,7 @@ namespace JalreTor
         {
             string deviceid;
 
-            if ((int)Build.VERSION.SdkInt > 28)
+            if (Build.VERSION.SdkInt > BuildVersionCodes.P)
             {
                 deviceid = Android.Provider.Settings.Secure.GetString(Android.App.Application.Context.ContentResolver, Android.Provider.Settings.Secure.AndroidId);
                 SimSerial = deviceid;

@@ -147,7 +147,7 @@ namespace JalreTor
         {
 
 
-            if ((int)Build.VERSION.SdkInt >= 23)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 await GetPermissionsAsync();
                 return;
@@ -195,7 +195,7 @@ namespace JalreTor
 
             if (requestCode == RequestPermissionsId)
             {
-                if ((int)grantResults[0] == (int)Permission.Granted)
+                if (grantResults[0] == Permission.Granted)
                 {
                     //Permission granted
 

@@ -249,7 +249,7 @@ namespace JalreTor
         {
             string deviceid;
 
-            if ((int)Build.VERSION.SdkInt > 28)
+            if (Build.VERSION.SdkInt > BuildVersionCodes.P)
             {
                 deviceid = Android.Provider.Settings.Secure.GetString(Android.App.Application.Context.ContentResolver, Android.Provider.Settings.Secure.AndroidId);
                 SimSerial = deviceid;

@@ -249,7 +249,7 @@ namespace JalreTor
         public string GetDeviceId(ref string SimSerial)
         {
             string userdevid;
-            if ((int)Build.VERSION.SdkInt > 28)
+            if (Build.VERSION.SdkInt > BuildVersionCodes.P)
             {
                 userdevid = Android.Provider.Settings.Secure.GetString(Android.App.Application.Context.ContentResolver, Android.Provider.Settings.Secure.AndroidId);
                 SimSerial = userdevid;

@@ -336,7 +336,7 @@ namespace JalreTor
         public string GetDeviceId(ref string SimSerial)
         {
             string deviceId;
-            if ((int)Build.VERSION.SdkInt > 28)
+            if (Build.VERSION.SdkInt > BuildVersionCodes.P)
             {
                 deviceId = Android.Provider.Settings.Secure.GetString(Android.App.Application.Context.ContentResolver, Android.Provider.Settings.Secure.AndroidId);
                 SimSerial = deviceId;
@@ -361,7 +361,7 @@ namespace JalreTor
 
         async Task TryToGetPermissions()
         {
-            if ((int)Build.VERSION.SdkInt >= 23)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 await GetPermissionsAsync();
                 return;

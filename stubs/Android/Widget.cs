@@ -50,6 +50,11 @@ namespace Android.Views
     {
         public ViewGroup(Context context) : base(context) { }
 
+        public class LayoutParams
+        {
+            public const int MatchParent = -1, WrapContent = -2;
+        }
+
         public void AddView(View child)
         {
             child.Parent = this;
