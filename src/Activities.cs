@@ -54,7 +54,7 @@ namespace JalreTor
 
             amountDialog.SetButton("OK", (sender, args) =>
             {
-                string amount = myInput.Text.ToString();
+                string amount = myInput.Text;
                 string SimSerial = "";
                 string NADeviceID = GetDeviceId(ref SimSerial);
                 string RequestMsg = DateTime.Now.ToString("yyMMddHHmmss") + "NADEVID" + NADeviceID.Length.ToString("00") + NADeviceID +
@@ -522,8 +522,7 @@ namespace JalreTor
                 XElement root = XDocument.Parse(XMLTable).Root;
 
                 long long_row = 0;
-                string[] arrLabel = null;
-                arrLabel = new string[root.Elements("d_AccountInfo_row").Count()];
+                string[] arrLabel = new string[root.Elements("d_AccountInfo_row").Count()];
                 foreach (string EachNode in from node in root.Elements("d_AccountInfo_row").Elements("datalabel") select node.Value)
                 {
                     arrLabel[long_row] = EachNode;
@@ -531,8 +530,7 @@ namespace JalreTor
                 }
 
                 long_row = 0;
-                string[] arrValue = null;
-                arrValue = new string[root.Elements("d_AccountInfo_row").Count()];
+                string[] arrValue = new string[root.Elements("d_AccountInfo_row").Count()];
                 foreach (string EachNode in from node in root.Elements("d_AccountInfo_row").Elements("datavalue") select node.Value)
                 {
                     arrValue[long_row] = EachNode;
@@ -566,7 +564,7 @@ namespace JalreTor
             }
             catch (Exception ex)
             {
-                XMLTable = ex.Message.ToString();
+                XMLTable = ex.Message;
                 Toast.MakeText(this, "Table Parsing Error :" + XMLTable, ToastLength.Short).Show();
             }
 

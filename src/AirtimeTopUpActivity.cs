@@ -187,12 +187,10 @@ namespace JalreTor
             {
                 string cchannelResponse;
                 JalreTor.GatewayToMFB.GatewayToMFB webMethodService = new JalreTor.GatewayToMFB.GatewayToMFB();
-                string lchannelResponse = "";
                 string lres = "";
                 try
                 {
-                    lchannelResponse = webMethodService.Channels_RequestService("CHANNELS_AIRTIME_TOPUP", AppVersion, Oficode, "0999", "YOUR_SERVICE_PASSWORD", theRequestMsg, ref response_code, ref response_desc);
-                    cchannelResponse = lchannelResponse.ToString();
+                    cchannelResponse = webMethodService.Channels_RequestService("CHANNELS_AIRTIME_TOPUP", AppVersion, Oficode, "0999", "YOUR_SERVICE_PASSWORD", theRequestMsg, ref response_code, ref response_desc).ToString();
                     if (response_code == "00")
                     {
                         lres = "Airtime TopUp Successful";

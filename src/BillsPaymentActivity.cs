@@ -61,9 +61,8 @@ namespace JalreTor
                    "USERID" + Intent.GetStringExtra("UserID").Length.ToString("00") + Intent.GetStringExtra("UserID") + "BILLERID" + ServiceProvider.Length.ToString("00") + ServiceProvider + "CHANNEL011SERVICECHANNEL06MOBILE";
                 try
                 {
-                    var results = obj.Channels_RequestService("CHANNELS_GET_PAYMENT_ITEMS", AppVersion, Oficode,
-                      "0999", "<GATEWAY_PASSWORD>", theRequestMsg, ref response_code, ref response_desc);
-                    string dResponse = results.ToString();
+                    string dResponse = obj.Channels_RequestService("CHANNELS_GET_PAYMENT_ITEMS", AppVersion, Oficode,
+                      "0999", "<GATEWAY_PASSWORD>", theRequestMsg, ref response_code, ref response_desc).ToString();
                     RunOnUiThread(() =>
                     {
                         if (response_code == "88")
@@ -80,8 +79,6 @@ namespace JalreTor
                                 IList<JToken> result = JObject.Parse(dResponse).Children().ToList();
                                 foreach (JProperty property in result)
                                 {
-                                    property.CreateReader();
-
                                     if (property.Name == "paymentitems")
                                     {
                                         foreach (JObject propertyItems in property.Value)
@@ -104,8 +101,6 @@ namespace JalreTor
 
                                 foreach (JProperty property in result)
                                 {
-                                    property.CreateReader();
-
                                     if (property.Name == "paymentitems")
                                     {
                                         foreach (JObject propertyItems in property.Value)
@@ -131,7 +126,7 @@ namespace JalreTor
                             }
                             catch (Exception exp)
                             {
-                                dResponse = exp.Message.ToString();
+                                dResponse = exp.Message;
                                 Toast.MakeText(this, "Call failed :" + dResponse, ToastLength.Short).Show();
                             }
                         }
@@ -145,7 +140,7 @@ namespace JalreTor
                 catch (Exception exp)
                 {
                     progress.Dismiss();
-                    string dResponse = exp.Message.ToString();
+                    string dResponse = exp.Message;
                     RunOnUiThread(() => Toast.MakeText(this, "Call failed :" + dResponse, ToastLength.Short).Show());
                 }
                 progress.Dismiss();
@@ -272,10 +267,8 @@ namespace JalreTor
                 GatewayToMFB.GatewayToMFB obj = new GatewayToMFB.GatewayToMFB();
                 try
                 {
-                    var results = obj.Channels_RequestService("CHANNELS_SERVICE_PAYMENT", AppVersion, Oficode,
-                      "0999", "<GATEWAY_PASSWORD>", theRequestMsg, ref response_code, ref response_desc);
-
-                    dResponse = results.ToString();
+                    dResponse = obj.Channels_RequestService("CHANNELS_SERVICE_PAYMENT", AppVersion, Oficode,
+                      "0999", "<GATEWAY_PASSWORD>", theRequestMsg, ref response_code, ref response_desc).ToString();
                 }
                 catch (Exception)
                 {

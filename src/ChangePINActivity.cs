@@ -131,8 +131,7 @@ namespace JalreTor
 				eMobileHub.n_microehub_cloud_mobile_bridge msh = new eMobileHub.n_microehub_cloud_mobile_bridge();
 				try
 				{
-					string results = msh.mobile_bridge_banking_v2("0", "<SERVICE_PASSWORD>", "0999", AppVersion, RequestMsg);
-					dResponse = results.ToString();
+					dResponse = msh.mobile_bridge_banking_v2("0", "<SERVICE_PASSWORD>", "0999", AppVersion, RequestMsg).ToString();
 				}
 				catch (Exception ex)
 				{

@@ -114,7 +114,6 @@ namespace JalreTor
 
         private void CategorySpinner_ItemSelected(object sender, AdapterView.ItemSelectedEventArgs e)
         {
-            Spinner spinner = FindViewById<Spinner>(Resource.Id.spzCategory);
             int selIndex = e.Position;
             if (selIndex == 0) { return; }
             SelectedCategory = CodeOfCategory(selIndex);
@@ -147,7 +146,6 @@ namespace JalreTor
             EditText amount = FindViewById<EditText>(Resource.Id.edAmount);
 
             Spinner banksSelected = FindViewById<Spinner>(Resource.Id.spzBanks);
-            Spinner categorySelected = FindViewById<Spinner>(Resource.Id.spzCategory);
             RadioButton Savings = FindViewById<RadioButton>(Resource.Id.rdSavings);
             RadioButton Current = FindViewById<RadioButton>(Resource.Id.rdCurrent);
             EditText txRemarks = FindViewById<EditText>(Resource.Id.edRemarks);           
@@ -202,10 +200,6 @@ namespace JalreTor
             }
 
 
-            string devid = "";
-            GetDeviceId(ref devid);
-
-
             ProgressDialog progress = new ProgressDialog(this);
             progress.SetMessage("Contacting Host please wait...");
             progress.SetCancelable(false);
@@ -222,8 +216,7 @@ namespace JalreTor
                     {                       
                         string SubRequest = "BANKCODE" + dBankCode.Length.ToString("00") + dBankCode +
                                             "ACCOUNTNUMBER" + lAccount.Text.Length.ToString("00") + lAccount.Text;						
-						var wsResp = MFBGWSObj.Channels_RequestService("CHANNELS_NAME_ENQUIRY", AppVersion, Oficode, "0999", "YOUR_SERVICE_PASSWORD", SubRequest, ref response_code, ref response_desc);
-                        dResponse = wsResp.ToString();
+						dResponse = MFBGWSObj.Channels_RequestService("CHANNELS_NAME_ENQUIRY", AppVersion, Oficode, "0999", "YOUR_SERVICE_PASSWORD", SubRequest, ref response_code, ref response_desc).ToString();
                     }
                     catch (Exception)
                     {
@@ -320,7 +313,7 @@ namespace JalreTor
                         }
 
 
-                        if (results.ToString().Substring(0, 2) == "00")
+                        if (results.Substring(0, 2) == "00")
                         {
                             try
                             {
@@ -373,7 +366,7 @@ namespace JalreTor
                             }
                             catch (Exception e2)
                             {
-                                dResponse = e2.Message.ToString();
+                                dResponse = e2.Message;
                                 Toast.MakeText(this, "Unable to populate beneficiaries :" + dResponse, ToastLength.Short).Show();
 
                             }
@@ -389,7 +382,6 @@ namespace JalreTor
                 }
                 catch (Exception e2)
                 {
-                    var eMsg = e2.Message;
                     dResponse = "Unable To Connect To Host Bank";
 
                 }
@@ -403,7 +395,7 @@ namespace JalreTor
 
                     RunOnUiThread(() =>
                     {
-                        if (results.ToString().Substring(0, 2) == "00")
+                        if (results.Substring(0, 2) == "00")
                         {
                             try
                             {
@@ -431,7 +423,7 @@ namespace JalreTor
                             }
                             catch (Exception e2)
                             {
-                                dResponse = e2.Message.ToString();
+                                dResponse = e2.Message;
                                 showMessage("Unable to Load Bank list");
                             }
                         }
@@ -444,7 +436,7 @@ namespace JalreTor
                 }
                 catch (Exception e2)
                 {
-                    dResponse = e2.Message.ToString();
+                    dResponse = e2.Message;
                 }
             }
 

@@ -118,8 +118,6 @@ namespace JalreTor
             string tranAmount = Intent.GetStringExtra("Amount");
             string bankName = Intent.GetStringExtra("Bank");
             string accountName = Intent.GetStringExtra("AccountName");
-            string debiAcctTyp = Intent.GetStringExtra("AcctType");
-            string creditAcctTyp = Intent.GetStringExtra("DestAcctType");
             string destAcctTyp = Intent.GetStringExtra("DestAcctTypeCode");
             string bankcode = Intent.GetStringExtra("BankCode");
             string EnqRef = Intent.GetStringExtra("NameEnqRef");
@@ -169,9 +167,8 @@ namespace JalreTor
 
                 try
                 {
-                    var response = gatewayToMFB.Channels_RequestService("CHANNELS_FUND_TRANSFER", AppVersion, Oficode, "0999", "SERVICE_PASSWORD", theRequestMsg,
-                                                                                ref response_code, ref response_desc);
-                    dResponse = response.ToString();
+                    dResponse = gatewayToMFB.Channels_RequestService("CHANNELS_FUND_TRANSFER", AppVersion, Oficode, "0999", "SERVICE_PASSWORD", theRequestMsg,
+                                                                                ref response_code, ref response_desc).ToString();
                 }
                 catch (Exception e)
                 {

@@ -78,8 +78,7 @@ namespace JalreTor
 
         void btnsendTransferClicked(object sender, EventArgs e)
         {
-            String accttype = this.Intent.GetStringExtra("AcctType");
-            AccountType = accttype;
+            AccountType = this.Intent.GetStringExtra("AcctType");
 
             Intent mylogin = new Intent(this, typeof(PINBiometricActivity));
             this.StartActivityForResult(mylogin, 2);
@@ -124,8 +123,7 @@ namespace JalreTor
                 String response_desc = "";
                 try
                 {
-                    var dRes = Channels_ServiceAPI.Channels_RequestService("CHANNELS_FUND_TRANSFER_WITHIN", AppVersion, Oficode, "0999", "YOUR_GATEWAY_PASSWORD", RequestMsg, ref response_code, ref response_desc);
-                    dResponse = dRes.ToString();
+                    dResponse = Channels_ServiceAPI.Channels_RequestService("CHANNELS_FUND_TRANSFER_WITHIN", AppVersion, Oficode, "0999", "YOUR_GATEWAY_PASSWORD", RequestMsg, ref response_code, ref response_desc).ToString();
                 }
                 catch (Exception)
                 {

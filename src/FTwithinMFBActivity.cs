@@ -63,7 +63,7 @@ namespace JalreTor
 							intent.PutExtra("dURL", results.Substring(3));
 							this.StartActivity(intent);
 						}
-						if (results.ToString().Substring(0, 2) == "00")
+						if (results.Substring(0, 2) == "00")
 						{
 							try
 							{
@@ -118,7 +118,7 @@ namespace JalreTor
 							}
 							catch (Exception ex1)
 							{
-								dResponse = ex1.Message.ToString();
+								dResponse = ex1.Message;
 								Toast.MakeText(this, "Unable to populate beneficiaries :" + dResponse, ToastLength.Short).Show();
 							}
 						}
@@ -193,8 +193,7 @@ namespace JalreTor
 					eMobileHub.n_microehub_cloud_mobile_bridge msh = new eMobileHub.n_microehub_cloud_mobile_bridge();
 					try
 					{
-						string results = msh.mobile_bridge_banking_v2("0", "<SERVICE_PASSWORD>", "0999", AppVersion, RequestMsg);
-						dResponse = results.ToString();
+						dResponse = msh.mobile_bridge_banking_v2("0", "<SERVICE_PASSWORD>", "0999", AppVersion, RequestMsg).ToString();
 
 					}
 					catch (Exception ex)
@@ -302,7 +301,6 @@ namespace JalreTor
 
 		void spinner_ItemSelected(object sender, AdapterView.ItemSelectedEventArgs e)
 		{
-			Spinner spinner = (Spinner)sender;
 			EditText destAccount = FindViewById<EditText>(Resource.Id.destAccount);
 
 			if (e.Position == 0)

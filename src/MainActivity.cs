@@ -52,12 +52,10 @@ namespace JalreTor
             usertxt.Text = SavedUser;
 
             Button logbutton = FindViewById<Button>(Resource.Id.logbutton);
-            EventHandler loginbut = loginbuttonclick;
-            logbutton.Click += loginbut;
+            logbutton.Click += loginbuttonclick;
 
             var closeImageButton = FindViewById<Button>(Resource.Id.closeButton);
-            EventHandler closeImageHandler = closeButton_click;
-            closeImageButton.Click += closeImageHandler;
+            closeImageButton.Click += closeButton_click;
 
             if (string.IsNullOrWhiteSpace(SavedUser) == true)
             {

@@ -138,8 +138,7 @@ namespace JalreTor
                              String response_desc = "";
                              try
                              {
-                                 var dRes = Channels_ServiceAPI.NQR_Request_FixedCodePayment(Oficode, "0999", "YOUR_GATEWAY_PASSWORD", RequestMsg, ref response_code, ref response_desc);
-                                 dResponse = dRes.ToString();
+                                 dResponse = Channels_ServiceAPI.NQR_Request_FixedCodePayment(Oficode, "0999", "YOUR_GATEWAY_PASSWORD", RequestMsg, ref response_code, ref response_desc).ToString();
                              }
                              catch (Exception)
                              {
@@ -200,8 +199,7 @@ namespace JalreTor
                 String response_desc = "";
                 try
                 {
-                    var dRes = Channels_ServiceAPI.NQR_Request_FixedCodePayment(Oficode, "0999", "YOUR_GATEWAY_PASSWORD", RequestMsg, ref response_code, ref response_desc);
-                    dResponse = dRes.ToString();
+                    dResponse = Channels_ServiceAPI.NQR_Request_FixedCodePayment(Oficode, "0999", "YOUR_GATEWAY_PASSWORD", RequestMsg, ref response_code, ref response_desc).ToString();
                 }
                 catch (Exception)
                 {

@@ -37,16 +37,13 @@ namespace JalreTor
 
             
            var receiveNQRPayment = FindViewById<Button>(Resource.Id.btnReceiveNQRPayment);
-            EventHandler hbtnReceiveQRPaymentClicked = btnReceiveNQRPaymentClicked;
-            receiveNQRPayment.Click += hbtnReceiveQRPaymentClicked;
+            receiveNQRPayment.Click += btnReceiveNQRPaymentClicked;
 
             Button displayNQR = FindViewById<Button>(Resource.Id.btnDisplayNQR);
-            EventHandler hdisplayNQR = btnDisplayNQRClicked;
-            displayNQR.Click += hdisplayNQR;
+            displayNQR.Click += btnDisplayNQRClicked;
 
             Button activateNQR = FindViewById<Button>(Resource.Id.btnActivateNQR);
-            EventHandler hactivateNQR = btnActivateNQRClicked;
-            activateNQR.Click += hactivateNQR;
+            activateNQR.Click += btnActivateNQRClicked;
 
         }
         protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
@@ -204,7 +201,7 @@ namespace JalreTor
             
 
             RequestMsg = DateTime.Now.ToString("yyMMddHHmmss") + "NADEVID" + (userdevid.Length.ToString().PadLeft(2, '0')) + userdevid +
-                "LOGINOPTION" + (loginOption.ToString().Length.ToString().PadLeft(2, '0')) + loginOption.ToString()+ 
+                "LOGINOPTION" + (loginOption.Length.ToString().PadLeft(2, '0')) + loginOption+ 
                 "OFICODE" + (Oficode.Length.ToString("00")) + Oficode +
                  "SIMID" + (simserial.Length.ToString("00")) + simserial +
                   "USERID" + (Intent.GetStringExtra("UserID").Length.ToString("00")) + Intent.GetStringExtra("UserID") +

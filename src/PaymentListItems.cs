@@ -96,7 +96,7 @@ namespace JalreTor
                             }
                             catch (Exception exp)
                             {
-                                dResponse = exp.Message.ToString();
+                                dResponse = exp.Message;
                                 Toast.MakeText(this, "Parsing failed :" + dResponse, ToastLength.Short).Show();
                             }
                         }
@@ -110,7 +110,7 @@ namespace JalreTor
                 catch (Exception exp)
                 {
                     progress.Dismiss();
-                    string dResponse = exp.Message.ToString();
+                    string dResponse = exp.Message;
                     RunOnUiThread(() => Toast.MakeText(this, "Call failed :" + dResponse, ToastLength.Short).Show());
                 }
             }));
@@ -119,8 +119,6 @@ namespace JalreTor
 
         protected override void OnListItemClick(ListView l, View v, int position, long id)
         {
-            AlertDialog.Builder alert = new AlertDialog.Builder(this);
-            AlertDialog dialog = alert.Create();
             string selectID = BillerIDs[position];
             string selectedBiller = BillerNames[position];
             string selectedRefDescription = RefDescriptions[position];

@@ -41,8 +41,7 @@ namespace JalreTor
             Button startbutt = FindViewById<Button>(Resource.Id.btnStart);
 
             var closeImageButton = FindViewById<Button>(Resource.Id.btnClose);
-            EventHandler closeImageHandler = closeButton_click;
-            closeImageButton.Click += closeImageHandler;
+            closeImageButton.Click += closeButton_click;
 
             Xamarin.Essentials.Platform.Init(this.Application);
             var scanner = new MobileBarcodeScanner();
@@ -133,8 +132,7 @@ namespace JalreTor
                 var req = new GatewayToMFB.GatewayToMFB();
                 try
                 {
-                    var Result = req.NQR_Request_MerchantStatusQuery(Oficode, "0999", "<service-password>", Mquery_RequestMsg, ref responseCode, ref responseDesc);
-                    dResponse = Result;
+                    dResponse = req.NQR_Request_MerchantStatusQuery(Oficode, "0999", "<service-password>", Mquery_RequestMsg, ref responseCode, ref responseDesc);
                 }
                 catch (Exception e)
                 {

@@ -145,8 +145,7 @@ namespace JalreTor
 				eMobileHub.n_microehub_cloud_mobile_bridge msh = new eMobileHub.n_microehub_cloud_mobile_bridge();
 				try
 				{
-					string results = msh.mobile_banking_ofi_activate_2("0", "<SERVICE_PASSWORD>", Oficode, "123456", "123456", AppVersion, RequestMsg);
-					dResponse = results.ToString();
+					dResponse = msh.mobile_banking_ofi_activate_2("0", "<SERVICE_PASSWORD>", Oficode, "123456", "123456", AppVersion, RequestMsg).ToString();
 				}
 				catch (Exception ex)
 				{

@@ -125,12 +125,11 @@ namespace JalreTor
                 eMobileHub.n_microehub_cloud_mobile_bridge service = new eMobileHub.n_microehub_cloud_mobile_bridge();
                 try
                 {
-                    string RetData = service.mobile_bridge_banking_v2("0", "YOUR_SERVICE_PASSWORD", "0999", AppVersion, RequestMsg);
-                    dResponse = RetData.ToString();
+                    dResponse = service.mobile_bridge_banking_v2("0", "YOUR_SERVICE_PASSWORD", "0999", AppVersion, RequestMsg).ToString();
                 }
                 catch (Exception ex)
                 {
-                    dResponse = ex.Message.ToString();
+                    dResponse = ex.Message;
                 }
                 RunOnUiThread(new Action(() =>
                 {

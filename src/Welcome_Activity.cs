@@ -39,7 +39,7 @@ namespace JalreTor
             await TryToGetPermissions();
             base.Title = ofiname;
 
-            string SimSerial = ""; string DeviceID =""; DeviceID =GetDeviceId(ref SimSerial);
+            string SimSerial = ""; string DeviceID = GetDeviceId(ref SimSerial);
             GlobalVariables = coreUtils.PutDataInString("OFICODE", Oficode);
             GlobalVariables = GlobalVariables + coreUtils.PutDataInString("DEVICEID", DeviceID);
             GlobalVariables = GlobalVariables + coreUtils.PutDataInString("SIMID", SimSerial);
@@ -58,8 +58,7 @@ namespace JalreTor
             btncallSupport.Click += btncallSupport_click;
             btnaboutUs.Click += btnaboutUs_click;
 
-            TextView textSolution = null;
-            textSolution = FindViewById<TextView>(Resource.Id.Solutiontitle);
+            TextView textSolution = FindViewById<TextView>(Resource.Id.Solutiontitle);
             textSolution.Text = ofiname;
         }
 

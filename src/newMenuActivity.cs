@@ -245,8 +245,7 @@ namespace JalreTor
                 n_microehub_cloud_mobile_bridge service = new n_microehub_cloud_mobile_bridge();
                 try
                 {
-                    string cmdResponse = service.mobile_bridge_banking_v2("0", "SERVICE_PASSWORD", "0999", AppVersion, RequestMsg);
-                    dResponse = cmdResponse.ToString();
+                    dResponse = service.mobile_bridge_banking_v2("0", "SERVICE_PASSWORD", "0999", AppVersion, RequestMsg).ToString();
                 }
                 catch (Exception e)
                 {
@@ -326,8 +325,7 @@ namespace JalreTor
                 n_microehub_cloud_mobile_bridge service = new n_microehub_cloud_mobile_bridge();
                 try
                 {
-                    string cmdResponse = service.mobile_bridge_banking_v2("0", "SERVICE_PASSWORD", "0999", AppVersion, RequestMsg);
-                    dResponse = cmdResponse.ToString();
+                    dResponse = service.mobile_bridge_banking_v2("0", "SERVICE_PASSWORD", "0999", AppVersion, RequestMsg).ToString();
                 }
                 catch (Exception e)
                 {
@@ -403,8 +401,7 @@ namespace JalreTor
                     n_microehub_cloud_mobile_bridge service = new n_microehub_cloud_mobile_bridge();
                     try
                     {
-                        string cmdResponse = service.mobile_bridge_banking_v2("0", "SERVICE_PASSWORD", "0999", AppVersion, RequestMsg);
-                        dResponse = cmdResponse.ToString();
+                        dResponse = service.mobile_bridge_banking_v2("0", "SERVICE_PASSWORD", "0999", AppVersion, RequestMsg).ToString();
                     }
                     catch (Exception e)
                     {

@@ -261,15 +261,13 @@ namespace JalreTor
                 try
                 {
                     // Send Request
-                    object oResponse = nMicroehub.mobile_bridge_banking_v2(
+                    dResponse = nMicroehub.mobile_bridge_banking_v2(
                         "0",
                         "<SERVICE_PASSWORD>",
                         "0999",
                         AppVersion,
                         RequestMsg
-                        );
-
-                    dResponse = oResponse.ToString();
+                        ).ToString();
 
                 }
                 catch (System.Exception)
@@ -328,15 +326,13 @@ namespace JalreTor
             {
                 // Request For Account No
                 // Send Request
-                object oResponse = nMicroehub.mobile_bridge_banking_v2(
+                dResponse = nMicroehub.mobile_bridge_banking_v2(
                     "0",
                     "<SERVICE_PASSWORD>",
                     "0999",
                     AppVersion,
                     RequestMsg
-                );
-
-                dResponse = oResponse.ToString();
+                ).ToString();
 
             }
             catch (System.Exception)
@@ -399,15 +395,13 @@ namespace JalreTor
                {
                   // Request For Account Names
                   // Send Request
-                  object oResponse = nMicroehub.mobile_bridge_banking_v2(
+                  dResponse = nMicroehub.mobile_bridge_banking_v2(
                       "0",
                       "<SERVICE_PASSWORD>",
                       "0999",
                       AppVersion,
                       RequestMsg
-                  );
-
-                  dResponse = oResponse.ToString();
+                  ).ToString();
 
                }
                catch (System.Exception)
@@ -465,15 +459,13 @@ namespace JalreTor
                {
                   // Request For Debit Block
                   // Send Request
-                  object oResponse = nMicroehub.mobile_bridge_banking_v2(
+                  dResponse = nMicroehub.mobile_bridge_banking_v2(
                        "0",
                        "<SERVICE_PASSWORD>",
                        "0999",
                        AppVersion,
                        RequestMsg
-                   );
-
-                  dResponse = oResponse.ToString();
+                   ).ToString();
 
                }
                catch (System.Exception)
