@@ -144,7 +144,7 @@ namespace JalreTor
 			
 			transfer.Click += btnSendTransClick;
 			reset.Click += btnResetClick;
-			spinner.ItemSelected += new EventHandler<Android.Widget.AdapterView.ItemSelectedEventArgs>(spinner_ItemSelected);
+			spinner.ItemSelected += spinner_ItemSelected;
 		}
 
 

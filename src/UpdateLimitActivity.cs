@@ -131,7 +131,7 @@ namespace JalreTor
                 {
                     dResponse = ex.Message;
                 }
-                RunOnUiThread(new Action(() =>
+                RunOnUiThread(() =>
                 {
                     progress.Dismiss();
                     if (dResponse.Substring(0, 2) == "88")
@@ -148,7 +148,7 @@ namespace JalreTor
                         return;
                     });
                     alert.Show();
-                }));
+                });
             })).Start();
         }
 
